@@ -1,0 +1,1 @@
+class host { static void Main(string[] args) { } }

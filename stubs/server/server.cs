@@ -1,0 +1,1 @@
+class server { static void Main(string[] args) { } }
