@@ -278,6 +278,11 @@ public class scene_manager : MonoBehaviour
 			this.manager.lanridex_client.battle_gem_dead(this.gem_report_id);
 			this.gem_report_id.Clear();
 		}
+		if (Time.time - this.last_dead_powerup_time > 0.2f && this.powerup_report_id.Count > 0)
+		{
+			this.manager.lanridex_client.battle_powerup_dead(this.powerup_report_id);
+			this.powerup_report_id.Clear();
+		}
 		if (scene_manager.game_mode == 2)
 		{
 			this.update_fire();
