@@ -18,13 +18,15 @@ public static partial class host
 
     static Renderer renderer(GameObject parent, string name)
     {
-        return (Renderer)add(child(parent, name), concrete(typeof(Renderer)));
+        return (Renderer)child(parent, name).AddComponent(concrete(typeof(Renderer)));
     }
 
-    static SphereCollider sphere(GameObject g, float radius, bool trigger)
+    // Colliders sit at the height bullets fly (0.8), except on the bullets themselves.
+    static SphereCollider sphere(GameObject g, float radius, bool trigger, float y = 0.8f)
     {
         SphereCollider c = g.AddComponent<SphereCollider>();
         c.radius = radius;
+        c.center = new Vector3(0, y, 0);
         c.isTrigger = trigger;
         return c;
     }
@@ -101,7 +103,7 @@ public static partial class host
 
         fill(new GameObject("showfps").AddComponent<showfps>());
 
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         cam_con cc = ui.AddComponent<cam_con>();
         in_game_con ig = ui.AddComponent<in_game_con>();
         cc.cam_pos = child(ui, "cam_pos").transform;
@@ -110,13 +112,12 @@ public static partial class host
         cc.cam = cam.AddComponent<Camera>();
         cam.transform.localPosition = new Vector3(0, 27.4f, -26.9f);
         cam.transform.localEulerAngles = new Vector3(45, 0, 0);
-        cc.reborn_mask = hidden(child(ui, "reborn_mask"));
-        label(cc.reborn_mask, "RESPAWNING");
+        cc.reborn_mask = hidden(label(ui, "reborn_mask", "RESPAWNING").gameObject);
         cc.reborn_time_label = label(ui, "reborn_time_label", "");
         cc.reborn_time_label.gameObject.SetActive(false);
         cc.super_show = add<UISprite>(ui, "super_show");
         cc.super_button = add<UISprite>(ui, "super_button");
-        make_button(cc.super_button.gameObject, "ui_super", 0, "SUPER");
+        button(cc.super_button.gameObject, null, "ui_super", 0, "SUPER");
         cc.super_button.gameObject.SetActive(false);
         cc.blood_owner = blood(ui, "blood_owner");
         cc.blood_enemy = blood(ui, "blood_enemy");
@@ -124,13 +125,13 @@ public static partial class host
         fill(cc);
 
         ig.gem_mode = child(ui, "gem_mode");
-        put(ig, ig.gem_mode, "team0_gem_label", "team1_gem_label", "gem_count_time_label", "team0_gem_point", "team1_gem_point");
+        put(ig, ig.gem_mode, "team0_gem", "team1_gem", "gem_");
         ig.head_mode = child(ui, "head_mode");
-        put(ig, ig.head_mode, "team0_head_label", "team1_head_label", "head_count_time_label", "head_time_label");
+        put(ig, ig.head_mode, "team0_head", "team1_head", "head_");
         ig.fire_mode = child(ui, "fire_mode");
-        put(ig, ig.fire_mode, "fire_player_left_uilabel");
+        put(ig, ig.fire_mode, "fire_");
         ig.robo_mode = child(ui, "robo_mode");
-        put(ig, ig.robo_mode, "team0_robo_label", "team1_robo_label", "robo_time_label", "robo_count_time_label", "robo_hp_bar_team0", "robo_hp_bar_team1");
+        put(ig, ig.robo_mode, "team0_robo", "team1_robo", "robo_");
 
         GameObject smo = new GameObject("scene_manager");
         smo.AddComponent<AudioSource>();
@@ -254,7 +255,7 @@ public static partial class host
         a.super_effect_fun = "gf";
         a.rand_table = new[] { 0, 1, -1, 2, -2, 1, 0, -1, 2, -2, 1, -1 };
         a.super_ready_mark = child(p, "super_ready_mark");
-        put(a, a.super_ready_mark, "super_ready_team", "super_ready_owner", "super_ready_enemy");
+        put(a, a.super_ready_mark, "super_ready_");
         fill(a, null, "renders");
         fill(d, null, "bornpos");
         fill(s);
@@ -266,7 +267,7 @@ public static partial class host
     {
         GameObject p = Engine.new_prefab(name);
         p.AddComponent<Rigidbody>();
-        sphere(p, 0.3f, true);
+        sphere(p, 0.3f, true, 0);
         bullet_con b = p.AddComponent<bullet_con>();
         b.prefab_name = name;
         b.effect_hit = "bh";

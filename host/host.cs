@@ -15,6 +15,8 @@ public static partial class host
 {
     static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
     static volatile bool input_done;
+    static readonly Dictionary<int, Queue<Touch>> fingers = new Dictionary<int, Queue<Touch>>();
+    static readonly Dictionary<int, Touch> held = new Dictionary<int, Touch>();
 
     public static void Main(string[] args)
     {
@@ -33,9 +35,9 @@ public static partial class host
             while (!Engine.quit && now >= wait_until && lines.TryDequeue(out line))
             {
                 string[] w = words(line);
-                if (w.Length > 1 && w[0] == "wait")
+                if (w.Length > 1 && w[0] == "wait" && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float wait))
                 {
-                    wait_until = now + number(w[1]);
+                    wait_until = now + wait;
                 }
                 else
                 {
@@ -46,13 +48,17 @@ public static partial class host
             {
                 break;
             }
-            Engine.step((float)Math.Min(now - last, 0.1));
+            step((float)Math.Min(now - last, 0.1));
             last = now;
             double rest = last + 1.0 / 60 - clock.Elapsed.TotalSeconds;
             if (rest > 0)
             {
                 Thread.Sleep(TimeSpan.FromSeconds(rest));
             }
+        }
+        if (Engine.quit)
+        {
+            Engine.step(0f);
         }
         Console.Out.Flush();
         Environment.Exit(0);
@@ -90,8 +96,9 @@ public static partial class host
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
 
-    // Applies one typed command between frames; `show` returns the screen it prints. `wait`
-    // steps the frame loop itself in fixed 0.02 s steps (the real-time loop handles it instead).
+    // Applies one typed command between frames; `show` returns the screen it prints. `wait` runs
+    // the frames itself, 0.02 s each at real-time pace, as replies from the network take real time
+    // (Main's loop handles `wait` on its own).
     public static string run_command(string line)
     {
         string[] w = words(line);
@@ -112,11 +119,15 @@ public static partial class host
                 type(w[1], w.Length > 2 ? rest.Substring(w[1].Length).Trim() : "");
                 break;
             case "key":
-                Engine.key_down(w[1].ToLowerInvariant() == "escape" ? KeyCode.Escape : (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
+                Engine.key_down((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true));
                 break;
             case "touch":
-                TouchPhase phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[2], true);
-                Engine.touch(int.Parse(w[1]), phase, new Vector2(number(w[3]), number(w[4])));
+                int id = int.Parse(w[1]);
+                if (!fingers.ContainsKey(id))
+                {
+                    fingers[id] = new Queue<Touch>();
+                }
+                fingers[id].Enqueue(new Touch { fingerId = id, phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[2], true), position = new Vector2(number(w[3]), number(w[4])) });
                 break;
             case "mouse":
                 int state = Array.IndexOf(new[] { "down", "hold", "up" }, w[1]);
@@ -130,9 +141,11 @@ public static partial class host
                 Engine.axis(number(w[1]), number(w[2]));
                 break;
             case "wait":
-                for (float t = 0; t < number(w[1]) && !Engine.quit; t += 0.02f)
+                Stopwatch clock = Stopwatch.StartNew();
+                for (float t = 0.02f; t <= number(w[1]) + 0.001f && !Engine.quit; t += 0.02f)
                 {
-                    Engine.step(0.02f);
+                    step(0.02f);
+                    Thread.Sleep(Math.Max(0, (int)(t * 1000 - clock.ElapsedMilliseconds)));
                 }
                 break;
             case "show":
@@ -150,6 +163,34 @@ public static partial class host
         return null;
     }
 
+    // One frame. A finger that touched stays on the screen (Stationary) until its `ended`, as a
+    // held finger reports a touch every frame; each typed touch phase is seen for one frame.
+    public static void step(float dt)
+    {
+        foreach (int id in fingers.Keys.Union(held.Keys).ToList())
+        {
+            if (fingers.TryGetValue(id, out Queue<Touch> q) && q.Count > 0)
+            {
+                Touch t = q.Dequeue();
+                Engine.touch(id, t.phase, t.position);
+                if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
+                {
+                    held.Remove(id);
+                }
+                else
+                {
+                    t.phase = TouchPhase.Stationary;
+                    held[id] = t;
+                }
+            }
+            else if (held.TryGetValue(id, out Touch h))
+            {
+                Engine.touch(id, h.phase, h.position);
+            }
+        }
+        Engine.step(dt);
+    }
+
     // ---------------------------------------------------------------- the screen
 
     // The scene name, then every active UILabel, TextMesh and progress bar as `name: text`.
@@ -160,19 +201,11 @@ public static partial class host
         foreach (GameObject g in all_objects(true))
         {
             UILabel l = g.GetComponent<UILabel>();
-            if (l != null)
-            {
-                sb.AppendLine(g.name + ": " + l.text);
-            }
             TextMesh tm = g.GetComponent<TextMesh>();
-            if (tm != null)
-            {
-                sb.AppendLine(g.name + ": " + tm.text);
-            }
             UIProgressBar pb = g.GetComponent<UIProgressBar>();
-            if (pb != null)
+            foreach (string text in new[] { l?.text, tm?.text, pb?.value.ToString("0.###", CultureInfo.InvariantCulture) }.Where(x => x != null))
             {
-                sb.AppendLine(g.name + ": " + pb.value.ToString("0.###", CultureInfo.InvariantCulture));
+                sb.AppendLine(g.name + ": " + text);
             }
         }
         return sb.ToString();
@@ -245,19 +278,9 @@ public static partial class host
     static GameObject root_for(string fun)
     {
         const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        List<GameObject> roots = Engine.roots().Where(r => r != null && r.activeSelf).ToList();
-        foreach (GameObject r in roots)
-        {
-            if (r.GetComponents<MonoBehaviour>().Any(c => c != null && c.GetType().GetMethod(fun, any) != null))
-            {
-                return r;
-            }
-        }
-        if (ui_root != null && ui_root.activeInHierarchy)
-        {
-            return ui_root;
-        }
-        return roots.LastOrDefault() ?? new GameObject("ui_root");
+        List<GameObject> roots = Engine.roots().Where(r => r.activeSelf).ToList();
+        GameObject answers = roots.FirstOrDefault(r => r.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethods(any).Any(m => m.Name == fun)));
+        return answers ?? (ui_root != null && ui_root.activeInHierarchy ? ui_root : roots.LastOrDefault() ?? new GameObject("ui_root"));
     }
 
     // Puts text into the input and label named name, as typing into an NGUI input does.
@@ -271,11 +294,11 @@ public static partial class host
             return;
         }
         UIInput input = g.GetComponent<UIInput>();
+        UILabel l = g.GetComponent<UILabel>();
         if (input != null)
         {
             input.value = text;
         }
-        UILabel l = g.GetComponent<UILabel>();
         if (l != null)
         {
             l.text = text;

@@ -12,13 +12,7 @@ public static partial class host
     static GameObject ui_root;
 
     static readonly string[] mode_names = { "GEM MODE", "HEAD MODE", "FIRE MODE", "ROBO MODE" };
-    static readonly string[] mode_info =
-    {
-        "Grab the gems and hold them until the count ends.",
-        "Knock out players of the other team.",
-        "Every player for himself inside a closing ring of fire.",
-        "Bring down the robot of the other team."
-    };
+    static readonly string[] mode_info = { "Hold the most gems.", "Take the most heads.", "Be the last one standing.", "Break the other robot." };
 
     public static void register_all()
     {
@@ -66,115 +60,70 @@ public static partial class host
         return typeof(Collider).IsAssignableFrom(t) || t == typeof(Rigidbody) || t == typeof(NavMeshAgent);
     }
 
-    public static Component add(GameObject g, Type t)
-    {
-        return g.AddComponent(t);
-    }
-
-    static Component own(GameObject g, Type t)
-    {
-        Component c = g.GetComponent(t);
-        return c == null ? null : c;
-    }
-
     static Type concrete(Type t)
     {
         return !t.IsAbstract ? t : t.Assembly.GetTypes().FirstOrDefault(s => t.IsAssignableFrom(s) && !s.IsAbstract);
     }
 
-    static bool is_null(object v)
-    {
-        return v == null || (v is UnityEngine.Object o && o == null);
-    }
+    static bool is_null(object v) => v == null || (v is UnityEngine.Object o && o == null);
 
-    // A blank value for a field of an engine type: a child named after the field carrying that
-    // component, the component on the object itself when it has one, or a plain new asset.
+    // A blank value for a field of an engine type: the component on the object itself when it has
+    // one, else a child named after the field carrying that component, or a plain new asset.
     static object blank(Component c, Type t, string name, Transform under)
     {
-        if (t == typeof(GameObject))
+        if (t == typeof(GameObject) || t == typeof(Transform))
         {
-            return child(under, name);
-        }
-        if (t == typeof(Transform))
-        {
-            return child(under, name).transform;
+            GameObject g = child(under, name);
+            return t == typeof(GameObject) ? (object)g : g.transform;
         }
         if (typeof(Component).IsAssignableFrom(t))
         {
-            Component self = own(c.gameObject, t);
+            Component self = c.gameObject.GetComponent(t);
             if (self != null)
             {
                 return self;
             }
-            if (is_physics(t) || concrete(t) == null)
-            {
-                return null;
-            }
-            return add(child(under, name), concrete(t));
+            return is_physics(t) || concrete(t) == null ? null : child(under, name).AddComponent(concrete(t));
         }
-        try
-        {
-            return Activator.CreateInstance(t);
-        }
-        catch
-        {
-            ConstructorInfo ci = t.GetConstructor(new[] { typeof(int), typeof(int) });
-            return ci == null ? null : ci.Invoke(new object[] { 2, 2 });
-        }
+        ConstructorInfo ci = t.GetConstructor(Type.EmptyTypes);
+        return ci != null ? ci.Invoke(null) : t.GetConstructor(new[] { typeof(int), typeof(int) })?.Invoke(new object[] { 2, 2 });
     }
 
     // Gives each public null field of an engine or NGUI type a blank placeholder under `under`
     // (default: the component's object); empty arrays of those types get 10 entries.
     public static void fill(Component c, Transform under = null, params string[] skip)
     {
-        fill_fields(c, under, null, skip);
+        fill_fields(c, under ?? c.transform, null, skip);
     }
 
-    // Places the blanks of the named fields under `under`.
-    static void put(Component c, GameObject under, params string[] only)
+    // The same for the fields whose names start with one of the prefixes.
+    static void put(Component c, GameObject under, params string[] prefixes)
     {
-        fill_fields(c, under.transform, only, new string[0]);
+        fill_fields(c, under.transform, prefixes, new string[0]);
     }
 
-    static void fill_fields(Component c, Transform under, string[] only, string[] skip)
+    static void fill_fields(Component c, Transform under, string[] prefixes, string[] skip)
     {
-        if (under == null)
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
-            under = c.transform;
-        }
-        IEnumerable<FieldInfo> fields = c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
-        if (only != null)
-        {
-            fields = only.Select(n => c.GetType().GetField(n) ?? throw new ArgumentException(c.GetType().Name + " has no field " + n));
-        }
-        foreach (FieldInfo f in fields)
-        {
-            if (skip.Contains(f.Name))
+            Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+            if (!is_engine(t) || skip.Contains(f.Name) || (prefixes != null && !prefixes.Any(p => f.Name.StartsWith(p))))
             {
                 continue;
             }
-            Type t = f.FieldType;
-            if (t.IsArray && is_engine(t.GetElementType()))
+            object v = f.GetValue(c);
+            if (f.FieldType.IsArray && (v == null || ((Array)v).Length == 0))
             {
-                Array cur = f.GetValue(c) as Array;
-                if (cur != null && cur.Length > 0)
-                {
-                    continue;
-                }
-                Array arr = Array.CreateInstance(t.GetElementType(), 10);
+                Array arr = Array.CreateInstance(t, 10);
                 for (int i = 0; i < 10; i++)
                 {
-                    arr.SetValue(blank(c, t.GetElementType(), f.Name + "_" + i, under), i);
+                    arr.SetValue(blank(c, t, f.Name + "_" + i, under), i);
                 }
                 f.SetValue(c, arr);
             }
-            else if (is_engine(t) && is_null(f.GetValue(c)))
+            else if (!f.FieldType.IsArray && is_null(v))
             {
-                object v = blank(c, t, f.Name, under);
-                if (v != null)
-                {
-                    f.SetValue(c, v);
-                }
+                f.SetValue(c, blank(c, t, f.Name, under));
             }
         }
     }
@@ -203,42 +152,7 @@ public static partial class host
         return g;
     }
 
-    static T add<T>(GameObject parent, string name) where T : Component
-    {
-        return child(parent, name).AddComponent<T>();
-    }
-
-    static UILabel label(GameObject parent, string name, string text)
-    {
-        UILabel l = add<UILabel>(parent, name);
-        l.text = text;
-        return l;
-    }
-
-    static UILabel label(GameObject g, string text)
-    {
-        UILabel l = g.AddComponent<UILabel>();
-        l.text = text;
-        return l;
-    }
-
-    static GameObject button(GameObject parent, string name, string fun, int value, string text)
-    {
-        GameObject g = child(parent, name);
-        make_button(g, fun, value, text);
-        return g;
-    }
-
-    static void make_button(GameObject g, string fun, int value, string text)
-    {
-        ui_button b = g.AddComponent<ui_button>();
-        b.fun = fun;
-        b.values = value;
-        if (text != null)
-        {
-            label(g, text);
-        }
-    }
+    static T add<T>(GameObject parent, string name) where T : Component => child(parent, name).AddComponent<T>();
 
     static GameObject hidden(GameObject g)
     {
@@ -248,18 +162,30 @@ public static partial class host
 
     static GameObject[] children(GameObject parent, string name, int count)
     {
-        GameObject[] all = new GameObject[count];
-        for (int i = 0; i < count; i++)
-        {
-            all[i] = child(parent, name + "_" + i);
-        }
-        return all;
+        return Enumerable.Range(0, count).Select(i => child(parent, name + "_" + i)).ToArray();
     }
 
-    static GameObject new_ui(string name)
+    static GameObject new_ui() => ui_root = new GameObject("ui_root");
+
+    // A label on a new child, or on the object itself when name is null.
+    static UILabel label(GameObject parent, string name, string text)
     {
-        ui_root = new GameObject(name);
-        return ui_root;
+        UILabel l = (name == null ? parent : child(parent, name)).AddComponent<UILabel>();
+        l.text = text;
+        return l;
+    }
+
+    static GameObject button(GameObject parent, string name, string fun, int value, string text)
+    {
+        GameObject g = name == null ? parent : child(parent, name);
+        ui_button b = g.AddComponent<ui_button>();
+        b.fun = fun;
+        b.values = value;
+        if (text != null)
+        {
+            label(g, null, text);
+        }
+        return g;
     }
 
     static string[] cha_names()
@@ -282,46 +208,40 @@ public static partial class host
 
     static void build_start()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         start_con s = ui.AddComponent<start_con>();
-        s.connecting_label = child(ui, "connecting_label");
-        label(s.connecting_label, "CONNECTING...");
+        s.connecting_label = label(ui, "connecting_label", "CONNECTING...").gameObject;
         s.account_bar = child(ui, "account_bar");
-        s.account_label = label(s.account_bar, "account_label", "");
-        s.password_label = label(s.account_bar, "password_label", "");
-        s.password_input = add<UIInput>(s.account_bar, "password_input");
+        put(s, s.account_bar, "account_label", "password_");
         s.login_button = button(s.account_bar, "login_button", "ui_login", 0, "LOGIN");
         s.playasnew_button = button(s.account_bar, "playasnew_button", "ui_playasnew", 0, "PLAY AS NEW");
         s.loading_mark = child(s.account_bar, "loading_mark");
-        s.wrong_mark = child(s.account_bar, "wrong_mark");
-        label(s.wrong_mark, "WRONG ACCOUNT OR PASSWORD");
-        s.suernew_bar = hidden(child(ui, "suernew_bar"));
-        label(s.suernew_bar, "START AGAIN AS A NEW PLAYER?");
+        s.wrong_mark = label(s.account_bar, "wrong_mark", "WRONG ACCOUNT OR PASSWORD").gameObject;
+        s.suernew_bar = hidden(label(ui, "suernew_bar", "START AGAIN AS A NEW PLAYER?").gameObject);
         button(s.suernew_bar, "yes_button", "ui_newyes", 0, "YES");
         button(s.suernew_bar, "no_button", "ui_newno", 0, "NO");
-        s.update_bar = child(ui, "update_bar");
-        label(s.update_bar, "A NEW VERSION IS OUT");
+        s.update_bar = label(ui, "update_bar", "A NEW VERSION IS OUT").gameObject;
         button(s.update_bar, "update_button", "ui_update", 0, "UPDATE");
         fill(s);
     }
 
     static void build_login()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         ui.AddComponent<logo_con>();
         label(ui, "login_label", "LOGGING IN...");
     }
 
     static void build_loading()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         ui.AddComponent<loading>();
         label(ui, "loading_label", "LOADING...");
     }
 
     static void build_busy()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         server_busy b = ui.AddComponent<server_busy>();
         label(ui, "busy_label", "SERVER IS BUSY");
         b.tryagain_button = button(ui, "tryagain_button", "ui_try_again", 0, "TRY AGAIN");
@@ -329,45 +249,42 @@ public static partial class host
 
     static void build_setname()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         setname_con s = ui.AddComponent<setname_con>();
         label(ui, "title_label", "ENTER YOUR NAME");
-        s.name_label = label(ui, "name_label", "");
+        put(s, ui, "name_label");
         s.confirmbutton = button(ui, "confirmbutton", "ui_set_name", 0, "OK");
     }
 
     static void build_matchup()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         match_up_con m = ui.AddComponent<match_up_con>();
         label(ui, "title_label", "FINDING PLAYERS");
-        m.found_uilabel = label(ui, "found_uilabel", "");
+        put(m, ui, "found_uilabel");
         m.cancel_button = button(ui, "cancel_button", "ui_cancel", 0, "CANCEL");
     }
 
     static void build_battle_end()
     {
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         fix_load f = ui.AddComponent<fix_load>();
         f.scenename = "mainbar";
         f.waittime = 3f;
-        string result = end_manager.winner_team == 999 ? "DRAW" : end_manager.winner_team == cam_con.team_id ? "VICTORY" : "DEFEAT";
-        label(ui, "result_label", result);
     }
 
     static void build_mainbar()
     {
         string[] names = cha_names();
-        GameObject ui = new_ui("ui_root");
+        GameObject ui = new_ui();
         mainbar mb = ui.AddComponent<mainbar>();
         mb.mainbar_net = ui.AddComponent<mainbar_net>();
         mb.room_con = ui.AddComponent<room_con>();
         shop_bar shop = ui.AddComponent<shop_bar>();
         player_info_con info = ui.AddComponent<player_info_con>();
         news_con news = ui.AddComponent<news_con>();
-        bad_wifi_con wifi = ui.AddComponent<bad_wifi_con>();
+        fill(ui.AddComponent<bad_wifi_con>());
         shop.mainbar = mb;
-
         mb.event_mark_str = new[] { "mark_gem", "mark_head", "mark_fire", "mark_robo" };
         mb.event_color = new[] { Color.magenta, Color.yellow, Color.red, Color.cyan };
         mb.event_mode_str = mode_names;
@@ -376,45 +293,34 @@ public static partial class host
         shop.shock_rank_color = mb.cha_rank_color.ToArray();
         mb.cha_name_all = names;
         mb.setting_control_title_all = new[] { "TWO STICKS", "TAP", "ONE STICK" };
+        mb.setting_all_control_tex = new[] { new Texture2D(2, 2), new Texture2D(2, 2), new Texture2D(2, 2) };
 
         GameObject top = child(ui, "top");
-        put(mb, top, "player_lv_label", "player_trophy_label", "player_coin_label", "player_gem_label", "player_soul_label");
-        GameObject menu = child(ui, "menu");
-        mb.main_button_glow = children(menu, "main_button_glow", 5);
-        string[] panels = { "event", "cha", "shop", "daily", "settings", "news", "rank" };
-        mb.all_bar = panels.Select(p => child(ui, "panel_" + p)).ToArray();
+        mb.main_button_glow = children(child(ui, "menu"), "main_button_glow", 5);
+        mb.all_bar = new[] { "event", "cha", "shop", "daily", "settings", "news", "rank" }.Select(p => child(ui, "panel_" + p)).ToArray();
+        GameObject p_event = mb.all_bar[0], p_cha = mb.all_bar[1], p_shop = mb.all_bar[2], p_daily = mb.all_bar[3];
 
-        GameObject p_event = mb.all_bar[0];
-        put(mb, p_event, "arena_rank_label", "arena_tex", "arena_trophy_label", "progressbar", "event_detail_mark", "event_detail_mode",
-            "event_detail_time", "event_detail_coin", "event_detail_info", "event_detail_texture", "event_detail_coin_progress");
         GameObject pick = child(p_event, "select_cha_bar");
         event_cha_con ec = pick.AddComponent<event_cha_con>();
         ec.uigrid = pick.AddComponent<UIGrid>();
-        ec.cha_all = Enumerable.Range(0, names.Length).Select(i => button(pick, "cha_" + i.ToString("00"), "select_event_cha", i, names[i])).ToArray();
+        ec.cha_all = names.Select((n, i) => button(pick, "cha_" + i.ToString("00"), "select_event_cha", i, n)).ToArray();
         mb.select_cha_bar = pick;
+        put(mb, p_event, "arena_", "progressbar", "event_");
         build_room(mb.room_con, child(p_event, "room"), pick);
 
-        GameObject p_cha = mb.all_bar[1];
-        put(mb, p_cha, "cha_list_label", "cha_d_name_label", "cha_d_trophy_label", "cha_d_up_lv_label", "cha_d_hp_label", "cha_d_atk_label",
-            "cha_d_super_label", "cha_d_color_bar", "unlock_info", "cha_light", "player_bar_detail", "player_bar_upgrade", "player_bar_buy",
-            "cha_up_name_label", "cha_up_trophy_label", "cha_up_up_lv_label", "cha_up_hp_label", "cha_up_atk_label", "cha_up_super_label",
-            "cha_up_color_bar", "cha_up_texture");
         mb.upgrade_button = button(p_cha, "upgrade_button", "refresh_cha_upgrade", 0, "UPGRADE");
+        mb.cha_up_upgrade_button = Enumerable.Range(0, 4).Select(i => button(p_cha, "cha_up_upgrade_button_" + i, "refresh_cha_upgrade_buy", i, "UPGRADE")).ToArray();
         mb.point_con_hp = points(p_cha, "point_con_hp");
         mb.point_con_atk = points(p_cha, "point_con_atk");
         mb.point_con_super = points(p_cha, "point_con_super");
         mb.point_con_frag = points(p_cha, "point_con_frag");
-        mb.cha_up_trophy_lock = children(p_cha, "cha_up_trophy_lock", 3);
-        mb.cha_up_upgrade_button = Enumerable.Range(0, 4).Select(i => button(p_cha, "cha_up_upgrade_button_" + i, "refresh_cha_upgrade_buy", i, "UPGRADE")).ToArray();
-        mb.cha_buy_bar = child(p_cha, "cha_buy_bar");
-        put(mb, p_cha, "cha_buy_name_label", "cha_buy_up_lv_add_label", "cha_buy_hp_add_label", "cha_buy_atk_add_label", "cha_buy_super_add_label",
-            "cha_buy_owned_coin_label", "cha_buy_price_label", "cha_buy_head_tex");
         mb.cha_buy_coin_icon = new[] { add<UISprite>(p_cha, "cha_buy_coin_icon_0"), add<UISprite>(p_cha, "cha_buy_coin_icon_1") };
         mb.cha_buy_coin_tex = new[] { add<UITexture>(p_cha, "cha_buy_coin_tex_0"), add<UITexture>(p_cha, "cha_buy_coin_tex_1") };
+        mb.cha_up_trophy_lock = children(p_cha, "cha_up_trophy_lock", 3);
         mb.cha_collector = child(p_cha, "cha_collector");
         mb.cha_model_all = children(mb.cha_collector, "cha_model", Math.Max(names.Length, 1));
+        put(mb, p_cha, "cha_", "unlock_info", "player_bar_");
 
-        GameObject p_shop = mb.all_bar[2];
         shop.ui_to_hide = child(p_shop, "ui_to_hide");
         shop.maudio = p_shop.AddComponent<AudioSource>();
         shop.mask = hidden(child(p_shop, "mask"));
@@ -425,51 +331,30 @@ public static partial class host
         shop.skip_button = hidden(button(p_shop, "skip_button", "skip_10chest", 0, "SKIP"));
         shop.item_info_bar = add<UISprite>(p_shop, "item_info_bar");
         shop.amount_item = child(shop.item_info_bar.gameObject, "amount_item");
-        shop.amount_label = label(shop.amount_item, "amount_label", "");
-        shop.icon_item = add<UISprite>(shop.amount_item, "icon_item");
         shop.cha_item = child(shop.item_info_bar.gameObject, "cha_item");
-        shop.cha_name_label = label(shop.cha_item, "cha_name_label", "");
-        shop.cha_tex = add<UITexture>(shop.cha_item, "cha_tex");
-        shop.cha_coin_tex = add<UITexture>(shop.cha_item, "cha_coin_tex");
+        put(shop, shop.amount_item, "amount_label", "icon_item");
+        put(shop, shop.cha_item, "cha_");
         hidden(shop.item_info_bar.gameObject);
         fill(shop, p_shop.transform);
 
-        GameObject p_daily = mb.all_bar[3];
-        put(mb, p_daily, "daily_mission_time_label", "daily_winten_label", "daily_winten_progress", "daily_winten_collected_mark",
-            "daily_starplayer_label", "daily_starplayer_progress", "daily_starplayer_collected_mark",
-            "daily_recharge_any_label", "daily_recharge_progress", "daily_recharge_any_collected_mark",
-            "daily_shop_time_label", "daily_shop_coin_label", "daily_shop_soul_label", "daily_shop_gem_label");
         mb.daily_winten_button = button(p_daily, "daily_winten_button", "ui_collect_daily_reward", 0, "COLLECT");
         mb.daily_starplayer_button = button(p_daily, "daily_starplayer_button", "ui_collect_daily_reward", 1, "COLLECT");
         mb.daily_recharge_any_button = button(p_daily, "daily_recharge_any_button", "ui_collect_daily_reward", 2, "COLLECT");
+        put(mb, p_daily, "daily_");
         GameObject items = child(p_daily, "daily_items");
-        mb.daily_item_all = new daily_item_button[6];
-        for (int i = 0; i < 6; i++)
-        {
-            GameObject g = button(items, "daily_item_" + i, "ui_buy_daily_item", i, null);
-            mb.daily_item_all[i] = g.AddComponent<daily_item_button>();
-            fill(mb.daily_item_all[i]);
-        }
+        mb.daily_item_all = Enumerable.Range(0, 6).Select(i => button(items, "daily_item_" + i, "ui_buy_daily_item", i, null).AddComponent<daily_item_button>()).ToArray();
+        Array.ForEach(mb.daily_item_all, d => fill(d));
 
-        GameObject p_settings = mb.all_bar[4];
-        put(mb, p_settings, "setting_music_uilabel", "setting_sound_uilabel", "setting_graphic_uilabel", "setting_reslution_uilabel",
-            "setting_control_uilabel", "setting_control_texture", "setting_name_uilabel", "setting_account_uilabel", "setting_password_uilabel",
-            "setting_show_password_uilabel", "setting_change_name_bar", "setting_change_name_input_uilabel", "setting_change_password_bar",
-            "setting_change_password_input_uilabel", "setting_change_password_reenter_uilabel", "setting_change_password_warning_uilabel",
-            "setting_change_account_bar", "setting_login_account_uilabel", "setting_login_password_uilabel", "setting_change_account_info_uilabel");
-        mb.login_button = button(p_settings, "login_button", "ui_login_other_account", 0, "LOGIN");
-        mb.setting_all_control_tex = new[] { new Texture2D(2, 2), new Texture2D(2, 2), new Texture2D(2, 2) };
-
+        mb.login_button = button(mb.all_bar[4], "login_button", "ui_login_other_account", 0, "LOGIN");
+        put(mb, mb.all_bar[4], "setting_");
+        mb.setting_show_password_uilabel.text = "SHOW";
         build_news(news, mb.all_bar[5]);
         build_rank(mb, mb.all_bar[6]);
         build_player_info(info, child(ui, "player_info"));
-
-        mb.quit_bar = hidden(child(ui, "quit_bar"));
-        label(mb.quit_bar, "QUIT THE GAME?");
+        mb.quit_bar = hidden(label(ui, "quit_bar", "QUIT THE GAME?").gameObject);
         button(mb.quit_bar, "quit_button", "ui_quitgame", 0, "QUIT");
+        put(mb, top, "player_");
         fill(mb);
-        fill(mb.mainbar_net);
-        fill(wifi);
     }
 
     static point_con points(GameObject parent, string name)
@@ -482,12 +367,12 @@ public static partial class host
     static void build_room(room_con r, GameObject room, GameObject pick)
     {
         r.join_room_bar = child(room, "join_room_bar");
-        r.join_room_rid_label = label(r.join_room_bar, "join_room_rid_label", "");
+        put(r, r.join_room_bar, "join_room_rid_label");
         button(r.join_room_bar, "join_button", "ui_join_room", 0, "JOIN");
         button(r.join_room_bar, "create_button", "ui_creat_room", 0, "CREATE ROOM");
-        r.join_warning = label(room, "join_warning", "");
+        put(r, room, "join_warning");
         r.room_bar = hidden(child(room, "room_bar"));
-        r.room_id_label = label(r.room_bar, "room_id_label", "");
+        put(r, r.room_bar, "room_id_label");
         r.cha_button_all = new cha_button[6];
         r.kick_button_all = new GameObject[6];
         r.ready_mark_all = new GameObject[6];
@@ -498,10 +383,8 @@ public static partial class host
             r.cha_button_all[i] = slot.AddComponent<cha_button>();
             fill(r.cha_button_all[i]);
             r.kick_button_all[i] = button(slot, "kick_button", "ui_room_kick", i, "KICK");
-            r.ready_mark_all[i] = child(slot, "ready_mark");
-            label(r.ready_mark_all[i], "READY");
-            r.notready_mark_all[i] = child(slot, "notready_mark");
-            label(r.notready_mark_all[i], "NOT READY");
+            r.ready_mark_all[i] = label(slot, "ready_mark", "READY").gameObject;
+            r.notready_mark_all[i] = label(slot, "notready_mark", "NOT READY").gameObject;
         }
         r.ready_button = button(r.room_bar, "ready_button", "ui_ready", 0, "READY");
         r.cancel_ready_button = button(r.room_bar, "cancel_ready_button", "ui_cancel_ready", 0, "CANCEL");
@@ -523,13 +406,9 @@ public static partial class host
         n.news_uigrid = n.news_bar.gameObject.AddComponent<UIGrid>();
         GameObject row = button(n.news_bar.gameObject, "news_row", "ui_show_news_info", 0, null);
         n.news_button_con_org = row.AddComponent<news_button_con>();
-        n.news_button_con_org.title_uilabel = label(row, "title_uilabel", "");
-        n.news_button_con_org.time_uilabel = label(row, "time_uilabel", "");
-        n.news_button_con_org.title_pic = add<UITexture>(row, "title_pic");
+        fill(n.news_button_con_org, null, "title_tex");
         n.news_info_bar = hidden(child(panel, "news_info_bar"));
-        n.news_info_title_label = label(n.news_info_bar, "news_info_title_label", "");
-        n.news_info_label = label(n.news_info_bar, "news_info_label", "");
-        n.news_info_tex = add<UITexture>(n.news_info_bar, "news_info_tex");
+        put(n, n.news_info_bar, "news_info_t", "news_info_label");
         n.news_info_link_button = button(n.news_info_bar, "news_info_link_button", "ui_open_news_link", 0, "OPEN LINK");
         fill(n, panel.transform, "news_tex_cache");
     }
@@ -538,16 +417,12 @@ public static partial class host
     {
         rank_bar r = add<rank_bar>(panel, "rank_bar");
         mb.rank_bar = r;
-        r.rank_label = label(r.gameObject, "rank_label", "");
-        r.name_label = label(r.gameObject, "name_label", "");
-        r.trophy_label = label(r.gameObject, "trophy_label", "");
+        put(r, r.gameObject, "rank_label", "name_label", "trophy_label");
         GameObject grid = child(r.gameObject, "rank_grid");
         r.uigrid = grid.AddComponent<UIGrid>();
         GameObject row = child(grid, "rank_row");
         rank_button rb = row.AddComponent<rank_button>();
-        rb.rank_label = label(row, "rank", "");
-        rb.name_label = label(row, "name", "");
-        rb.trophy_label = label(row, "trophy", "");
+        fill(rb);
         r.rank_button_org = row;
     }
 
@@ -555,10 +430,8 @@ public static partial class host
     {
         p.mask = hidden(child(root, "mask"));
         p.player_info_bar = hidden(child(root, "player_info_bar"));
-        p.close_button = child(p.player_info_bar, "close_button");
-        label(p.close_button, "CLOSE");
-        put(p, p.player_info_bar, "player_name_label", "player_lv_label", "player_exp_label", "player_exp_bar", "total_trophy_label",
-            "high_trophy_label", "total_win_label", "total_fire_label", "total_star_label", "cha_count_label");
+        p.close_button = label(p.player_info_bar, "close_button", "CLOSE").gameObject;
+        put(p, p.player_info_bar, "player_", "total_", "high_", "cha_count");
         GameObject grid = child(p.player_info_bar, "cha_grid");
         p.uigrid = grid.AddComponent<UIGrid>();
         p.cha_button_all = new cha_button[10];

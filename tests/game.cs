@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -33,5 +35,33 @@ public static class game
             }
         }
         return false;
+    }
+
+    public static int free_port()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    // Runs the host's frames at real-time pace, as network replies take real time.
+    public static bool wait_for(Func<bool> done, float seconds)
+    {
+        for (float t = 0; t < seconds; t += 0.1f)
+        {
+            host.run_command("wait 0.1");
+            if (done())
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public static bool wait_for_scene(string name, float seconds)
+    {
+        return wait_for(() => Engine.scene_name == name, seconds);
     }
 }
