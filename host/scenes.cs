@@ -8,7 +8,6 @@ using UnityEngine.AI;
 
 public static partial class host
 {
-    static bool registered;
     static GameObject ui_root;
 
     static readonly string[] mode_names = { "GEM MODE", "HEAD MODE", "FIRE MODE", "ROBO MODE" };
@@ -16,11 +15,6 @@ public static partial class host
 
     public static void register_all()
     {
-        if (registered)
-        {
-            return;
-        }
-        registered = true;
         Engine.register_scene("manager", build_manager);
         Engine.register_scene("start", build_start);
         Engine.register_scene("login", build_login);

@@ -12,6 +12,12 @@ public static class game
 {
     public static void fresh()
     {
+        // The receive loops of an earlier test's client spin once their server is gone.
+        if (lanridex_client.Instance != null)
+        {
+            lanridex_client.Instance.disconnect_lobby();
+            lanridex_client.Instance.disconnect_battle();
+        }
         Engine.reset();
         Engine.prefs_file = Path.GetTempFileName();
     }
@@ -54,14 +60,38 @@ public static class game
             host.run_command("wait 0.1");
             if (done())
             {
+                // A scene loaded at the end of a frame gets its Start in the next one.
+                host.run_command("wait 0.02");
                 return true;
             }
         }
         return false;
     }
 
-    public static bool wait_for_scene(string name, float seconds)
+    public static void wait_for_scene(string name, float seconds)
     {
-        return wait_for(() => Engine.scene_name == name, seconds);
+        wait_for(() => Engine.scene_name == name, seconds);
+        Assert.Equal(name, Engine.scene_name);
+    }
+
+    // The server stand-in on free ports, with the game pointed at it.
+    public static server online()
+    {
+        server s = server.start(0, 0, 0, Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+        bs_class.server_url = "http://127.0.0.1:" + s.http_port + "/";
+        bs_class.lobby_port = s.lobby_port;
+        return s;
+    }
+
+    // A new device started as the host starts it, through login and set name into the hub.
+    public static void enter_hub()
+    {
+        fresh();
+        host.register_all();
+        logo_con.tried_time = 0;
+        Engine.load_scene("manager");
+        wait_for_scene("setname", 10);
+        host.run_command("button ui_set_name");
+        wait_for_scene("mainbar", 10);
     }
 }

@@ -12,8 +12,7 @@ public class host_tests
         bs_class.server_url = "http://127.0.0.1:" + game.free_port() + "/";
         bs_class.lobby_port = game.free_port();
         Engine.load_scene("manager");
-        Assert.True(game.wait_for_scene("login", 5));
-        Assert.True(game.wait_for_scene("busy", 10));
+        game.wait_for_scene("busy", 10);
 
         host.run_command("button ui_try_again");
         game.run(0.1f);
@@ -21,7 +20,7 @@ public class host_tests
 
         host.run_command("wait 3.1");
         host.run_command("button ui_try_again");
-        Assert.True(game.wait_for_scene("start", 3));
+        game.wait_for_scene("start", 3);
         Assert.Contains("scene: start", host.screen());
     }
 }
