@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,11 +13,12 @@ public static class game
 {
     public static void fresh()
     {
-        // The receive loops of an earlier test's client spin once their server is gone.
+        // Ends the receive loops of an earlier test's client, which spin once their server is gone
+        // (its disconnect aborts the threads, which Mono now and then fails at).
         if (lanridex_client.Instance != null)
         {
-            lanridex_client.Instance.disconnect_lobby();
-            lanridex_client.Instance.disconnect_battle();
+            lanridex_client.Instance.stopthread = true;
+            typeof(lanridex_client).GetField("stop_lobby_thread", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(lanridex_client.Instance, true);
         }
         Engine.reset();
         Engine.prefs_file = Path.GetTempFileName();
