@@ -364,6 +364,8 @@ public static partial class host
         put(r, r.join_room_bar, "join_room_rid_label");
         button(r.join_room_bar, "join_button", "ui_join_room", 0, "JOIN");
         button(r.join_room_bar, "create_button", "ui_creat_room", 0, "CREATE ROOM");
+        // The game's scripts never show the join bar again after a room; an NGUI button does.
+        label(room, "friend_room_button", "FRIEND ROOM").gameObject.AddComponent<UIButtonActivate>().target = r.join_room_bar;
         put(r, room, "join_warning");
         r.room_bar = hidden(child(room, "room_bar"));
         put(r, r.room_bar, "room_id_label");

@@ -30,6 +30,8 @@ public class lanridex_client_manager : MonoBehaviour
 
     public int ping_id;
     public int ping_time;
+    int lobby_read;
+    int battle_read;
 
     void Awake()
     {
@@ -41,25 +43,16 @@ public class lanridex_client_manager : MonoBehaviour
 
     void Update()
     {
-        // The receive threads add to these lists, so the lines are taken under a lock.
-        string[] lines;
-        lock (lobby_str)
+        // The receive threads add to these lists without a lock, so a line is never removed here
+        // while one may be added (that lost lines): lines are read in place, and a slot already
+        // counted but not yet written (null) is read next frame.
+        while (lobby_read < lobby_str.Count && lobby_str[lobby_read] != null)
         {
-            lines = lobby_str.ToArray();
-            lobby_str.Clear();
+            lobby_data(lanridex_client.json_decode(lobby_str[lobby_read++]));
         }
-        for (int i = 0; i < lines.Length; i++)
+        while (battle_read < battle_str.Count && battle_str[battle_read] != null)
         {
-            lobby_data(lanridex_client.json_decode(lines[i]));
-        }
-        lock (battle_str)
-        {
-            lines = battle_str.ToArray();
-            battle_str.Clear();
-        }
-        for (int i = 0; i < lines.Length; i++)
-        {
-            battle_data(lanridex_client.json_decode(lines[i]));
+            battle_data(lanridex_client.json_decode(battle_str[battle_read++]));
         }
     }
 
@@ -301,10 +294,8 @@ public class lanridex_client_manager : MonoBehaviour
     /// </summary>
     public void manager_clear_all()
     {
-        lock (battle_str)
-        {
-            battle_str.Clear();
-        }
+        battle_str.Clear();
+        battle_read = 0;
         need_born_netobj.Clear();
         netobj_all.Clear();
     }

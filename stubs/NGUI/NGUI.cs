@@ -90,3 +90,15 @@ public class UIGrid : MonoBehaviour
         }
     }
 }
+
+// NGUI's button that shows (or hides) its target when clicked, with no script of the game behind it.
+public class UIButtonActivate : MonoBehaviour
+{
+    public GameObject target;
+    public bool state = true;
+
+    void OnClick()
+    {
+        target.SetActive(state);
+    }
+}
