@@ -63,11 +63,7 @@ public class state_con : MonoBehaviour
         // Heals a share of max hp each second once no damage came for heal_time seconds.
         if (is_dead == false && hp < data_con.cha_data.max_hp && Time.time - damage_time > data_con.cha_data.heal_time)
         {
-            hp += (int)(data_con.cha_data.max_hp * data_con.cha_data.heal_amount);
-            if (hp > data_con.cha_data.max_hp)
-            {
-                hp = data_con.cha_data.max_hp;
-            }
+            hp = Mathf.Min(hp + (int)(data_con.cha_data.max_hp * data_con.cha_data.heal_amount), data_con.cha_data.max_hp);
         }
     }
     public void state_get_damage(int dmg, int atid, bool isreal, state_con attacker)
@@ -77,14 +73,7 @@ public class state_con : MonoBehaviour
             hp -= dmg;
             damage_time = Time.time;
             ani_con.ani_damage();
-            if (team_id == cam_con.team_id)
-            {
-                cam_con.cc.show_blood(dmg, transform.position, 1);
-            }
-            else
-            {
-                cam_con.cc.show_blood(dmg, transform.position, 0);
-            }
+            cam_con.cc.show_blood(dmg, transform.position, team_id == cam_con.team_id ? 1 : 0);
             if (player_id == lanridex_client.player_id || attacker.player_id == lanridex_client.player_id)
             {
                 effect_manager.e.play_sound("hit");
@@ -144,11 +133,7 @@ public class state_con : MonoBehaviour
     {
         if (is_dead == false)
         {
-            hp += amount;
-            if (hp > data_con.cha_data.max_hp)
-            {
-                hp = data_con.cha_data.max_hp;
-            }
+            hp = Mathf.Min(hp + amount, data_con.cha_data.max_hp);
             cam_con.cc.show_blood(amount, transform.position, 2);
             effect_manager.e.do_effect("hl", transform.position, transform.forward, 0);
         }

@@ -224,6 +224,7 @@ public static class Mathf
 
     public static float Abs(float f) => Math.Abs(f);
     public static float Min(float a, float b) => Math.Min(a, b);
+    public static int Min(int a, int b) => Math.Min(a, b);
     public static float Max(float a, float b) => Math.Max(a, b);
     public static float Clamp(float v, float min, float max) => v < min ? min : (v > max ? max : v);
     public static int Clamp(int v, int min, int max) => v < min ? min : (v > max ? max : v);

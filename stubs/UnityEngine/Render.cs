@@ -173,22 +173,17 @@ public class ParticleSystem : Component
     }
 }
 
-// Legacy animation: keeps what it plays.
+// Legacy animation: keeps whether it plays.
 public class Animation : Behaviour
 {
-    public string playing_name = "";
     public bool isPlaying { get; private set; }
 
-    public bool Play(string animation = "")
-    {
-        playing_name = animation;
-        return isPlaying = true;
-    }
+    public bool Play(string animation = "") => isPlaying = true;
 
     public void Stop() => isPlaying = false;
 }
 
-// Keeps its state per layer and its parameters; add_event (stand-in member) gives a state an animation event.
+// Keeps its parameters; add_event (stand-in member) gives a state an animation event.
 public class Animator : Behaviour
 {
     internal sealed class anim_event
@@ -200,12 +195,9 @@ public class Animator : Behaviour
     }
 
     readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-    readonly Dictionary<int, string> states = new Dictionary<int, string>();
     readonly Dictionary<int, int> entries = new Dictionary<int, int>();
     readonly List<anim_event> events = new List<anim_event>();
     public float speed = 1f;
-    public Vector3 look_at_position;
-    public float look_at_weight;
 
     // When the Animator enters that state, after delay seconds it sends method(value) to its GameObject,
     // unless that layer changed state (or entered it anew) meanwhile.
@@ -214,7 +206,6 @@ public class Animator : Behaviour
         events.Add(new anim_event { state = state, delay = delay, method = method, value = value });
     }
 
-    public string current_state(int layer) => states.TryGetValue(layer, out string s) ? s : "";
     internal bool in_entry(int layer, int entry) => entries.TryGetValue(layer, out int e) && e == entry;
 
     // layer -1 means the first layer
@@ -222,7 +213,6 @@ public class Animator : Behaviour
     {
         layer = Math.Max(layer, 0);
         entries[layer] = (entries.TryGetValue(layer, out int e) ? e : 0) + 1;
-        states[layer] = stateName;
         events.FindAll(ev => ev.state == stateName).ForEach(ev => Engine.schedule_event(this, layer, entries[layer], ev));
     }
 
@@ -232,8 +222,8 @@ public class Animator : Behaviour
     public void SetBool(string name, bool value) => parameters[name] = value;
     public void SetInteger(string name, int value) => parameters[name] = value;
     public void SetTrigger(string name) => parameters[name] = true;
-    public void SetLookAtPosition(Vector3 position) => look_at_position = position;
-    public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) => look_at_weight = weight;
+    public void SetLookAtPosition(Vector3 position) { }
+    public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
 }
 
 public class Camera : Behaviour
