@@ -263,7 +263,7 @@ public static partial class host
     {
         GameObject ui = new_ui();
         fix_load f = ui.AddComponent<fix_load>();
-        f.scenename = "mainbar";
+        f.scenename = "login";
         f.waittime = 3f;
     }
 

@@ -577,7 +577,7 @@ public class battle_tests
     }
 
     [Fact]
-    public void the_battle_ends_stops_disconnects_and_goes_back_to_the_hub()
+    public void the_battle_ends_stops_disconnects_and_goes_back_to_the_hub_with_its_results()
     {
         server s = enter_battle(0, x => x.battle_length = 30);
         try
@@ -591,7 +591,10 @@ public class battle_tests
             Assert.True(lanridex_client.is_battle_connected);
             wait_for(() => !lanridex_client.is_battle_connected, 4, "disconnect");
             game.wait_for_scene("battle_end", 2);
-            game.wait_for_scene("mainbar", 5);
+            game.wait_for_scene("mainbar", 10);
+            Assert.Contains("player_coin_label: 512", host.screen());
+            host.run_command("button select_bar 3");
+            Assert.Contains("daily_starplayer_label: 1 / 10", host.screen());
         }
         finally
         {
