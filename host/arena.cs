@@ -245,6 +245,7 @@ public static partial class host
 
         a.attack_bullet_prefab = make_bullet(name + "_attack");
         a.super_bullet_prefab = make_bullet(name + "_super");
+        a.super_bullet_prefab.GetComponent<bullet_con>().can_breakwall = id % 3 == 0;
         a.attack_point1 = child(p, "attack_point1", new Vector3(0, 0.8f, 0.7f)).transform;
         a.attack_point2 = child(p, "attack_point2", new Vector3(0.2f, 0.8f, 0.7f)).transform;
         a.super_point1 = child(p, "super_point1", new Vector3(0, 0.8f, 0.7f)).transform;

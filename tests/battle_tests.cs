@@ -418,17 +418,30 @@ public class battle_tests
     }
 
     [Fact]
-    public void a_wall_breaking_bullet_breaks_a_wall_for_everyone_and_walls_broken_elsewhere_sync()
+    public void the_first_characters_super_breaks_a_wall_for_everyone_and_walls_broken_elsewhere_sync()
     {
         server s = enter_battle(0);
         try
         {
-            me.ani_con.attack_bullet_prefab.GetComponent<bullet_con>().can_breakwall = true;
             block_mark[] blocks = all<block_mark>();
             block_mark wall = blocks.Single(b => b.pos == new Vector3(-3, 0, -6));
             block_mark other = blocks.Single(b => b.pos == new Vector3(7, 0, -1));
             place(me, new Vector3(-3, 0, -9));
+            state_con bot = cha(-1);
+            place(bot, new Vector3(-3, 0, -13));
+            bot.hp = 5000;
             wait(0.1f);
+            stick_fire(wall.pos);
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.False(cam_con.cc.super_button.gameObject.activeSelf);
+                wait_for(() => me.cha_con.can_attack(), 4, "reloaded");
+                int hp = bot.hp;
+                stick_fire(bot.pos);
+                wait_for(() => bot.hp < hp, 2, "hit");
+            }
+            Assert.Equal(0, wall.deadstate);
+            host.run_command("button ui_super");
             stick_fire(wall.pos);
             wait_for(() => wall.deadstate == 2, 2, "wall broken");
             Assert.False(wall.wall_render.enabled);
@@ -436,7 +449,7 @@ public class battle_tests
             using (peer p = new peer(s.battle_port))
             {
                 p.join(scene_manager.room_id, 777, 0);
-                p.wait("block", m => m["str"].ToString() == "[" + wall.id + "]", 3);
+                p.wait("block", m => JsonConvert.DeserializeObject<int[]>((string)m["str"]).Contains(wall.id), 3);
                 p.send(new { type = "area_data", adt = "block", aid = scene_manager.room_id, blids = new[] { other.id } });
                 wait_for(() => other.deadstate == 3, 3, "wall broken elsewhere");
             }
