@@ -27,6 +27,8 @@ public class lanridex_client
     public bool stopthread;
     public string battle_cache_str;
     bool stop_lobby_thread;
+    Decoder lobby_decoder;
+    Decoder battle_decoder;
     /// <summary>
     /// Replaces the static Instance on every call; earlier instances and their sockets are not
     /// closed here.
@@ -49,6 +51,7 @@ public class lanridex_client
         }
         stop_lobby_thread = false;
         lobby_connected_mark = false;
+        lobby_decoder = Encoding.UTF8.GetDecoder();
         lobby_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         // The connect is asynchronous; the receive thread starts at once and waits for Connected
         // to become true.
@@ -69,6 +72,7 @@ public class lanridex_client
         areas = new List < int > ();
         last_aid = 0;
         battle_connected_mark = false;
+        battle_decoder = Encoding.UTF8.GetDecoder();
         battle_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         battle_socket.BeginConnect(ip, port, _ConnectCallback, battle_socket);
         battle_thread = new Thread ( battle_recivebyte );
@@ -77,8 +81,8 @@ public class lanridex_client
     }
     public void lobby_recivebyte()
     {
-        // Polls until stop_lobby_thread is set. Before BeginConnect completes, Connected is false
-        // and the loop busy-waits without sleeping.
+        // Polls until stop_lobby_thread is set or the connection ends. Before BeginConnect
+        // completes, Connected is false and the loop busy-waits without sleeping.
         while (!stop_lobby_thread)
         {
             if (lobby_socket != null)
@@ -93,13 +97,20 @@ public class lanridex_client
                     // reads and one read can hold several messages; the cache below reassembles
                     // them.
                     byte[] data = new byte[128];
-                    // Receive blocks until data arrives. It returns 0 when the peer closes, which
-                    // gives an empty string, so the loop spins on that socket while Connected
-                    // still reads true.
-                    int bytes_recive = lobby_socket.Receive(data);
-                    // A multi-byte UTF-8 character split across two 128-byte reads decodes each
-                    // half on its own, so non-ASCII text in a message can come out altered.
-                    var recivestr = Encoding.UTF8.GetString(data, 0, bytes_recive);
+                    // Receive blocks until data arrives. It returns 0, or throws, when the peer
+                    // closes or resets or the socket is closed; the loop then ends.
+                    int bytes_recive = 0;
+                    try { bytes_recive = lobby_socket.Receive(data); } catch (System.Exception) { }
+                    if (bytes_recive == 0)
+                    {
+                        lobby_connected_mark = false;
+                        is_lobby_connected = false;
+                        break;
+                    }
+                    // The decoder keeps a multi-byte UTF-8 character split across two 128-byte
+                    // reads until its second half arrives.
+                    char[] chars = new char[128];
+                    var recivestr = new string(chars, 0, lobby_decoder.GetChars(data, 0, bytes_recive, chars, 0));
                     if (recivestr.Length > 0)
                     {
                         string[] sArray = recivestr.Split('\n');
@@ -142,8 +153,16 @@ public class lanridex_client
                 if (battle_socket.Connected)
                 {
                     byte[] data = new byte[128];
-                    int bytes_recive = battle_socket.Receive(data);
-                    var recivestr = Encoding.UTF8.GetString(data, 0, bytes_recive);
+                    int bytes_recive = 0;
+                    try { bytes_recive = battle_socket.Receive(data); } catch (System.Exception) { }
+                    if (bytes_recive == 0)
+                    {
+                        battle_connected_mark = false;
+                        is_battle_connected = false;
+                        break;
+                    }
+                    char[] chars = new char[128];
+                    var recivestr = new string(chars, 0, battle_decoder.GetChars(data, 0, bytes_recive, chars, 0));
                     if (recivestr.Length > 0)
                     {
                         string[] sArray = recivestr.Split('\n');
@@ -515,8 +534,8 @@ public class lanridex_client
             // Every outgoing JSON message ends in "\r\n", the same terminator the receive loops
             // look for. Sends are dropped silently when the socket is null or not connected.
             byte[] bytes = Encoding.UTF8.GetBytes(str + "\r\n");
-            // BeginSend is fire-and-forget; the callback does nothing, so send errors are not
-            // reported and ordering across rapid calls depends on the socket.
+            // BeginSend does not wait; the callback reports a failed send, and ordering across
+            // rapid calls depends on the socket.
             so.BeginSend(bytes, 0, bytes.Length, SocketFlags.None, _send_callback, so);
         }
     }
@@ -529,13 +548,13 @@ public class lanridex_client
         is_lobby_connected = false;
         if (lobby_socket != null)
         {
-            // Shutdown and Close run only when the socket is connected; a socket still connecting
-            // is dropped without being closed.
+            // Shutdown runs only when the socket is connected; Close also ends a socket still
+            // connecting.
             if (lobby_socket.Connected)
             {
                 lobby_socket.Shutdown(SocketShutdown.Both);
-                lobby_socket.Close();
             }
+            lobby_socket.Close();
             lobby_socket = null;
         }
         if (lobby_thread != null)
@@ -557,8 +576,8 @@ public class lanridex_client
             if (battle_socket.Connected)
             {
                 battle_socket.Shutdown(SocketShutdown.Both);
-                battle_socket.Close();
             }
+            battle_socket.Close();
             battle_socket = null;
         }
         if (battle_thread != null)
@@ -592,9 +611,28 @@ public class lanridex_client
     }
     public void _ConnectCallback(System.IAsyncResult a)
     {
+        try
+        {
+            ((Socket)a.AsyncState).EndConnect(a);
+        }
+        catch (System.Exception e)
+        {
+            // A failed connect ends the receive loop that waits for it.
+            Debug.Log("connect failed: " + e.Message);
+            stop_lobby_thread |= a.AsyncState == lobby_socket;
+            stopthread |= a.AsyncState == battle_socket;
+        }
     }
     public void _send_callback(System.IAsyncResult a)
     {
+        try
+        {
+            ((Socket)a.AsyncState).EndSend(a);
+        }
+        catch (System.Exception e)
+        {
+            Debug.Log("send failed: " + e.Message);
+        }
     }
 }
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -468,5 +469,61 @@ public class lobby_tests : IDisposable
         Assert.True(game.wait_for(() => lanridex_client.areas.Contains(rid), 3));
         // The own character is back on the battle server.
         Assert.True(game.wait_for(() => ((netobj[])UnityEngine.Object.FindObjectsOfType(typeof(netobj))).Any(n => n.ismine && n.aid == rid), 3));
+    }
+
+    // ---------------------------------------------------------------- the client's connections
+
+    lanridex_client_manager manager;
+
+    // The game's client connected to a lobby or battle server that a plain listener plays.
+    Socket connect(bool battle)
+    {
+        game.fresh();
+        manager = new GameObject("manager").AddComponent<lanridex_client_manager>();
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        if (battle) manager.lanridex_client.connect_to_battle("127.0.0.1", port);
+        else manager.lanridex_client.connect_to_lobby("127.0.0.1", port);
+        Socket so = l.AcceptSocket();
+        l.Stop();
+        return so;
+    }
+
+    [Fact]
+    public void a_refused_closed_or_reset_connection_ends_its_receive_loop_and_shows_as_disconnected()
+    {
+        game.fresh();
+        manager = new GameObject("manager").AddComponent<lanridex_client_manager>();
+        manager.lanridex_client.connect_to_lobby("127.0.0.1", game.free_port());
+        Assert.True(manager.lanridex_client.lobby_thread.Join(2000), "refused: receive loop still runs");
+
+        foreach (bool battle in new[] { false, true })
+        foreach (bool reset in new[] { false, true })
+        {
+            Socket so = connect(battle);
+            so.Send(Encoding.UTF8.GetBytes("{\"type\":\"x\"}\r\n"));
+            Assert.True(SpinWait.SpinUntil(() => battle ? lanridex_client.is_battle_connected : lanridex_client.is_lobby_connected, 2000));
+            if (reset) so.LingerState = new LingerOption(true, 0);
+            so.Close();
+            Assert.True((battle ? manager.lanridex_client.battle_thread : manager.lanridex_client.lobby_thread).Join(2000), "receive loop still runs");
+            Assert.False(battle ? lanridex_client.is_battle_connected : lanridex_client.is_lobby_connected);
+        }
+    }
+
+    [Fact]
+    public void a_character_split_by_the_128_byte_reads_arrives_whole()
+    {
+        foreach (bool battle in new[] { false, true })
+        {
+            Socket so = connect(battle);
+            // The two bytes of the \u00e9 are bytes 127 and 128 of the line.
+            string line = "{\"type\":\"x\",\"str\":\"" + new string('a', 108) + "\u00e9\"}\r";
+            so.Send(Encoding.UTF8.GetBytes(line + "\n"));
+            List<string> got = battle ? manager.battle_str : manager.lobby_str;
+            Assert.True(SpinWait.SpinUntil(() => got.Count == 1, 2000));
+            Assert.Equal(line, got[0]);
+            so.Close();
+        }
     }
 }
