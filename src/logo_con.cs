@@ -72,6 +72,8 @@ public class logo_con : MonoBehaviour {
 						}else{
 							server_busy();
 						}
+					}else{
+						server_busy();
 					}
 				}else{
 					server_busy();

@@ -544,7 +544,7 @@ public class mainbar : MonoBehaviour
             cha_d_trophy_label.text = "0";
             cha_d_up_lv_label.text = "0";
             upgrade_button.SetActive(false);
-            unlock_info.SetActive(false);
+            unlock_info.SetActive(true);
         }
 
         for (int i = 0; i < cha_model_all.Length; i++)

@@ -417,7 +417,7 @@ public class mainbar_net : MonoBehaviour
 					// An empty rank_str keeps the previous cache.
 					if(rd.rank_str != string.Empty)
 					{	
-						rank_data[] rkd = new rank_data[1];
+						rank_data[] rkd = null;
 						try
 						{
 							rkd = JsonConvert.DeserializeObject<rank_data[]>(rd.rank_str);

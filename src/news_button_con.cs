@@ -47,9 +47,9 @@ public class news_button_con : MonoBehaviour
 		indownload = true;
 		WWW www = new WWW(news_collect.title_pic);
 		yield return www;
-		if(www.texture)
+		title_tex = www.texture;
+		if(title_tex)
 		{
-			title_tex = www.texture;	
 			title_pic.mainTexture = title_tex;
 		}
 		else

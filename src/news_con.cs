@@ -156,7 +156,7 @@ public class news_con : MonoBehaviour
 		Destroy(news_tex_cache);
 		WWW www = new WWW(url);
 		yield return www;
-		if(www.texture)
+		if(url == news_collect[last_news_id].info_pic && www.texture)
 		{
 			news_tex_cache = www.texture;
 			news_info_tex.mainTexture = news_tex_cache;

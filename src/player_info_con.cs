@@ -88,9 +88,8 @@ public class player_info_con : MonoBehaviour
 			try
 			{
 				player_info = JsonConvert.DeserializeObject<player_info>(www.text);
-			}catch{}
+			}catch{ player_info = null; }
 			
-			// If parsing threw, the previous profile stays and is shown again.
 			if(player_info != null)
 			{
 				refresh_player_info();
@@ -111,11 +110,11 @@ public class player_info_con : MonoBehaviour
 		
 		player_name_label.text = player_info.name;
 		player_lv_label.text = "LV." + player_info.lv.ToString();
-		// Level n needs n*10+20 exp, and get_full_exp gives the total spent before the current
+		// Level n needs (n-1)*10+20 exp, and get_full_exp gives the total spent before the current
 		// level. For example, lv 3 with exp 70: full exp for 2 levels is 20+30 = 50, so the label
-		// reads "20 / 50" and the bar is at 0.4.
-		player_exp_label.text = (player_info.exp - get_full_exp(player_info.lv-1)).ToString() + " / " + (player_info.lv*10 + 20).ToString();
-		player_exp_bar.localScale = new Vector3((((float)player_info.exp - (float)get_full_exp(player_info.lv-1))/((float)player_info.lv*10 + 20)),1,1);
+		// reads "20 / 40" and the bar is at 0.5.
+		player_exp_label.text = (player_info.exp - get_full_exp(player_info.lv-1)).ToString() + " / " + ((player_info.lv-1)*10 + 20).ToString();
+		player_exp_bar.localScale = new Vector3((((float)player_info.exp - (float)get_full_exp(player_info.lv-1))/((float)(player_info.lv-1)*10 + 20)),1,1);
 		
 		total_trophy_label.text = player_info.total_trophy.ToString();
 		high_trophy_label.text = player_info.high_trophy.ToString();

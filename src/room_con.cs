@@ -115,7 +115,10 @@ public class room_con : MonoBehaviour
 			player_name = bs_class.player_name,
 			state = 0
 		};
-		this.lanridex_client_manager.lanridex_client.lobby_create_room(room_con.player_self, scene_manager.game_mode, scene_manager.event_id, scene_manager.scene_id, "localhost");
+		if (this.lanridex_client_manager)
+		{
+			this.lanridex_client_manager.lanridex_client.lobby_create_room(room_con.player_self, scene_manager.game_mode, scene_manager.event_id, scene_manager.scene_id, "localhost");
+		}
 	}
 
 	public void ui_join_room()

@@ -115,7 +115,7 @@ public class shop_bar : MonoBehaviour
                         catch
                         {
                         }
-                        if (snd2.cha_player_data.Length > 0)
+                        if (snd2 != null && snd2.cha_player_data != null && snd2.cha_player_data.Length > 0)
                         {
                             bs_class.map_player_data = snd2.map_player_data;
                             bs_class.player_data = snd2.player_data;
@@ -378,7 +378,7 @@ public class shop_bar : MonoBehaviour
 				catch
 				{
 				}
-				if (snd.account_id != 0)
+				if (snd != null && snd.account_id != 0)
 				{
 
 					try
@@ -388,7 +388,7 @@ public class shop_bar : MonoBehaviour
 					catch
 					{
 					}
-					if (snd2.cha_player_data.Length > 0)
+					if (snd2 != null && snd2.cha_player_data != null && snd2.cha_player_data.Length > 0)
 					{
 						bs_class.map_player_data = snd2.map_player_data;
 						bs_class.player_data = snd2.player_data;

@@ -78,6 +78,10 @@ public class start_con : MonoBehaviour
 
 
 
+        if (connecting_label.activeSelf)
+        {
+            loadscene("busy");
+        }
     }
 	
 	public void setup_account_bar()
@@ -154,12 +158,16 @@ public class start_con : MonoBehaviour
                             PlayerPrefs.SetString("password", bs_class.player_password);
                             PlayerPrefs.SetInt("account_id", bs_class.player_id);
                             loadscene("login");
+                            yield break;
                         }
                     }
                 }
             }
 		}
 
+        loading_mark.SetActive(false);
+        login_button.SetActive(true);
+        playasnew_button.SetActive(true);
 	}
 
 

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -105,6 +109,36 @@ public class hub_tests
             Console.SetOut(old);
         }
         return sw.ToString();
+    }
+
+    // A game server that answers each address with the body set here for it, and the rest with "error".
+    static readonly Dictionary<string, string> replies = new Dictionary<string, string>();
+
+    static HttpListener replying()
+    {
+        replies.Clear();
+        HttpListener l = new HttpListener();
+        bs_class.server_url = "http://127.0.0.1:" + game.free_port() + "/";
+        l.Prefixes.Add(bs_class.server_url);
+        l.Start();
+        new Thread(() =>
+        {
+            while (l.IsListening)
+            {
+                try
+                {
+                    HttpListenerContext c = l.GetContext();
+                    string r;
+                    byte[] b = Encoding.UTF8.GetBytes(replies.TryGetValue(c.Request.Url.AbsolutePath.Trim('/'), out r) ? r : "error");
+                    c.Response.OutputStream.Write(b, 0, b.Length);
+                    c.Response.Close();
+                }
+                catch
+                {
+                }
+            }
+        }) { IsBackground = true }.Start();
+        return l;
     }
 
     // ---------------------------------------------------------------- start and login
@@ -226,6 +260,37 @@ public class hub_tests
         see("login_button: LOGIN");
         cmd("button ui_login");
         game.wait_for_scene("busy", 10);
+    }
+
+    [Fact]
+    public void a_failed_server_check_goes_to_busy_and_a_failed_login_shows_the_buttons_again()
+    {
+        bs_class.server_url = "http://127.0.0.1:" + game.free_port() + "/";
+        boot(1001, "abcde");
+        game.wait_for_scene("busy", 10);
+        HttpListener l = replying();
+        try
+        {
+            boot(1001, "abcde");
+            game.wait_for_scene("busy", 10);
+            replies["bs_check_server.php"] = "{\"type\":\"ok\"}";
+            boot(1001, "abcde");
+            foreach (string reply in new[] { "error", "{\"account_id\":0}" })
+            {
+                replies["bs_login_other_account.php"] = reply;
+                see("login_button: LOGIN");
+                cmd("button ui_login");
+                Assert.DoesNotContain("login_button", host.screen());
+                see("login_button: LOGIN");
+                Assert.Contains("playasnew_button: PLAY AS NEW", host.screen());
+                Assert.DoesNotContain("loading_mark", host.screen());
+            }
+            Assert.Equal("start", Engine.scene_name);
+        }
+        finally
+        {
+            l.Stop();
+        }
     }
 
     // ---------------------------------------------------------------- hub
@@ -489,6 +554,44 @@ public class hub_tests
         finally
         {
             s.stop();
+        }
+    }
+
+    [Fact]
+    public void a_profile_shows_the_exp_made_within_the_players_level()
+    {
+        // The server counts 20 exp for level 1 and 30 for level 2, so exp 30 is level 2 with 10 of 30 made.
+        server s = online(account(1001, "abcde").Replace("\"day\"", "\"exp\":30,\"day\""));
+        try
+        {
+            enter_as(1001, "abcde");
+            cmd("button ui_get_playerself_info");
+            see("player_exp_label: 10 / 30");
+            Assert.Contains("player_lv_label: LV.2", host.screen());
+            Assert.Equal(1 / 3f, find("player_exp_bar").transform.localScale.x, 3);
+        }
+        finally
+        {
+            s.stop();
+        }
+    }
+
+    [Fact]
+    public void a_rank_list_that_fails_to_parse_leaves_the_cached_list()
+    {
+        mainbar mb = offline_hub();
+        bs_class.rank_data = new rank_data[0];
+        HttpListener l = replying();
+        try
+        {
+            replies["bs_get_rank.php"] = "{\"rank_str\":\"[oops\"}";
+            cmd("button ui_get_rank");
+            Assert.True(game.wait_for(() => mb.GetComponent<mainbar_net>().scene_life_rank_refresh == 1, 5));
+            Assert.Empty(bs_class.rank_data);
+        }
+        finally
+        {
+            l.Stop();
         }
     }
 
