@@ -181,7 +181,7 @@ public class bullet_con : MonoBehaviour
 				rb.velocity = transform.forward*(speed+speed_bias);
 			}
 			else{
-				rb.velocity = transform.forward*speed;
+				rb.velocity = transform.forward*(speed-speed_bias);
 				
 				// The vertical speed falls linearly and reaches zero halfway through final_life,
 				// giving a symmetric arc; v_speed is set in setup_bullet so that the peak rises
@@ -296,6 +296,9 @@ public class bullet_con : MonoBehaviour
 	}
 	private void dead(bool hitdead)
 	{	
+		// Triggers of one physics step may all end the bullet before Destroy takes effect.
+		if(isdead) return;
+		isdead = true;
 		//碰撞到敌人的死亡特效
 		if(hitdead && effect_hit_dead != string.Empty){
 			effect_manager.e.do_effect(effect_hit_dead,transform.position,-transform.forward,range);
@@ -609,6 +612,7 @@ public class bullet_con : MonoBehaviour
 	public float bdis;//测量反弹距离
 	public Collider cache_collider;
 	public int inmine=0;
+	public bool isdead=false;
 	public float coll_time = 0f;
 	public float fanhittime=0f;
 	//水平面上反弹

@@ -635,16 +635,16 @@ public class cam_con : MonoBehaviour
         }
         if (Input.GetMouseButton(0))
         {
+            Ray ray = cam.ScreenPointToRay(Input.mousePosition);
+            float _d;
             // A press becomes an aim drag once the cursor moves more than 5% of screen width and
-            // the aim point is more than 0.3 from the character.
-            if (Vector3.Distance(click_pos, Input.mousePosition) > Screen.width * 0.05f && simpedis(aim_pos, cha_con.transform.position) > 0.3f)
+            // the ground point under it is more than 0.3 from the character.
+            if (Vector3.Distance(click_pos, Input.mousePosition) > Screen.width * 0.05f && ground.Raycast(ray, out _d) && simpedis(ray.GetPoint(_d), cha_con.transform.position) > 0.3f)
             {
                 click_mode = 2;
             }
             if (click_mode == 2)
             {
-                Ray ray = cam.ScreenPointToRay(Input.mousePosition);
-                float _d;
                 if (ground.Raycast(ray, out _d))
                 {
                     aim_pos = ray.GetPoint(_d);

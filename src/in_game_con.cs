@@ -145,10 +145,9 @@ public class in_game_con : MonoBehaviour {
 			head_count_time_label.text = "BATTLE OVER";
 			robo_count_time_label.text = "BATTLE OVER";
 		}else if(count_time <= 150){
-			// Compares against a half-up rounding but stores a plain rounding, so the sound, pulse
-			// and colour fire at most once per shown second. Example: count_time 143 gives 14.8,
-			// rounded 15, against a stored 14.
-			if(count_time_cache != (int)(Mathf.Round(count_time * 0.1f+0.5f))){
+			// The shown second is count_time rounded, so the sound, pulse and colour fire once
+			// when it changes. Example: count_time 143 gives 14.3, shown as 14.
+			if(count_time_cache != (int)(Mathf.Round(count_time * 0.1f))){
 				count_time_cache = (int)(Mathf.Round(count_time * 0.1f));
 				gem_count_time_label.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
 				gem_count_time_label.text = count_time_cache.ToString();

@@ -301,6 +301,11 @@ public class battle_tests
             mouse("up", screen_of(goal));
             wait(1.8f);
             Assert.True(Vector3.Distance(me.pos, goal) < 0.5f, "walked to " + me.pos);
+            mouse("down", screen_of(me.pos));
+            wait(0.04f);
+            mouse("hold", screen_of(far));
+            wait(0.1f);
+            Assert.True(aim.root_line.activeSelf && Time.time - aim.in_aim_time < 0.1f, "aim line after a walk");
         }
         finally
         {
@@ -793,6 +798,32 @@ public class battle_tests
     }
 
     [Fact]
+    public void a_bullet_in_two_enemies_at_once_dies_once_and_a_lobbed_shell_with_a_speed_bias_lands_at_the_aim_point()
+    {
+        offline_arena(0, 4);
+        bullet_con shot = me.ani_con.attack_bullet_prefab.GetComponent<bullet_con>();
+        shot.dead_born_prefab = me.ani_con.super_bullet_prefab;
+        Vector3 p = me.pos + new Vector3(0, 0, 4);
+        place(cha(-1), p);
+        place(cha(-3), p);
+        cam_con.cc.cam_cha_attack(p);
+        Assert.True(game.run_until(() => cha(-3).hp < 1000, 2), "hit");
+        Assert.Equal(1, all<bullet_con>().Count(b => b.prefab_name == "cha_0_super"));
+
+        shot.dead_born_prefab = null;
+        shot.can_ballistic = true;
+        me.data_con.cha_data.attack_speed_bias = 10;
+        me.ani_con.rand_table = Enumerable.Repeat(2, 12).ToArray();
+        Vector3 aim = me.pos + new Vector3(-3, 0, 3), last = Vector3.zero;
+        game.run(2);
+        cam_con.cc.cam_cha_attack(aim);
+        bullet_con shell = null;
+        Assert.True(game.run_until(() => (shell = all<bullet_con>().FirstOrDefault(b => b.can_ballistic)) != null, 1), "shell");
+        game.run_until(() => { if (!shell) return true; last = shell.transform.position; return false; }, 5);
+        Assert.True(Vector3.Distance(new Vector3(last.x, 0, last.z), aim) < 0.5f, "landed at " + last);
+    }
+
+    [Fact]
     public void blocks_broken_here_regrow_those_broken_by_this_client_or_the_server_stay_until_the_list_drops_them()
     {
         offline_arena(0, 2);
@@ -852,6 +883,12 @@ public class battle_tests
         Assert.Equal("14", g.gem_count_time_label.text);
         Assert.Equal(g.win_color, g.gem_count_time_label.color);
         Assert.Same(effect_manager.e.countwin_sound, a.clip);
+        g.count_time = 124;
+        g.refresh_ui();
+        played = a.play_count;
+        g.refresh_ui();
+        Assert.Equal(played, a.play_count);
+        Assert.Equal("12", g.gem_count_time_label.text);
         g.count_time = 5;
         g.time_show = 1500;
         g.refresh_ui();
