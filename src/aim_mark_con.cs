@@ -95,7 +95,7 @@ public class aim_mark_con : MonoBehaviour
                 // The direction is flattened so the arc stays level even when the target is higher
                 // or lower.
                 dir.y = 0;
-                float range = Vector3.Distance(this.transform.position,cache_pos);
+                float range = dir.magnitude;
                 // The arc height grows with distance. For example, range 10 gives a height scale
                 // of 3 + 7 = 10.
                 ball_line.transform.localScale = new Vector3(1,3+range*0.7f,range);
@@ -163,9 +163,8 @@ public class aim_mark_con : MonoBehaviour
             mark_render.sharedMaterial.SetColor("_TintColor",super_color);  
         }
         in_aim_time = Time.time;
-        cache_range = range;
-        // Active states and range padding are applied only when the type changes. Repeat calls of
-        // the same type keep cache_range equal to the raw range set above.
+        cache_range = range + (type == 0 ? 0.4f : type == 1 ? 0.9f : 0f);
+        // Active states are applied only when the type changes; the range padding on every call.
         if(cache_type != type)
         {
             cache_type = type;

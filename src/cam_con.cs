@@ -508,7 +508,7 @@ public class cam_con : MonoBehaviour
                 {
                     // Releasing past the threshold fires the attack or super at aim_pos. A super
                     // that fires is also switched off.
-                    if (right_length > 0.014f)
+                    if (right_length > 0.014f * screen_multi)
                     {
                         if (!issuper)
                         {

@@ -253,15 +253,15 @@ public class scene_manager : MonoBehaviour
 
 	private IEnumerator scene_sound()
 	{
-		// A reentry skips the start sound and its 2 s wait; music plays only when the music
-		// setting is 0.
+		// A reentry skips the start sound and its 2 s wait; music plays when the music setting
+		// is 0, or by that default when no player data is loaded.
 		if (!scene_manager.isreenter)
 		{
 			yield return new WaitForSeconds(0.1f);
 			effect_manager.e.play_sound("st");
 			yield return new WaitForSeconds(2f);
 		}
-		if (bs_class.player_data.player_settings.music == 0)
+		if (bs_class.player_data == null || bs_class.player_data.player_settings.music == 0)
 		{
 			this.music.Play();
 		}
