@@ -5,7 +5,7 @@ using Xunit;
 public class host_tests
 {
     [Fact]
-    public void without_a_server_a_new_device_ends_on_busy_whose_retry_appears_after_three_seconds()
+    public void without_a_server_a_new_device_ends_on_busy_whose_retry_appears_after_three_seconds_and_tries_the_start_screen()
     {
         game.fresh();
         host.register_all();
@@ -20,7 +20,9 @@ public class host_tests
 
         host.run_command("wait 3.1");
         host.run_command("button ui_try_again");
-        game.wait_for_scene("start", 3);
+        Assert.True(game.run_until(() => Engine.scene_name == "start", 3), "start");
         Assert.Contains("scene: start", host.screen());
+        // The start screen finds no server either and goes back to busy.
+        game.wait_for_scene("busy", 5);
     }
 }
