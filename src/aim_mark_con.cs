@@ -163,8 +163,9 @@ public class aim_mark_con : MonoBehaviour
             mark_render.sharedMaterial.SetColor("_TintColor",super_color);  
         }
         in_aim_time = Time.time;
+        // The line is padded by 0.4 and the fan by 0.9 beyond the given range, on every call;
+        // active states are applied only when the type changes.
         cache_range = range + (type == 0 ? 0.4f : type == 1 ? 0.9f : 0f);
-        // Active states are applied only when the type changes; the range padding on every call.
         if(cache_type != type)
         {
             cache_type = type;
@@ -175,8 +176,6 @@ public class aim_mark_con : MonoBehaviour
                 root_ball.SetActive(false);
                 root_bounce_line.SetActive(false);
                 root_bounce_line2.SetActive(false);
-                // The line is padded by 0.4 and the fan by 0.9 beyond the given range.
-                cache_range = range + 0.4f;
             }else if(type == 1)
             {
                 root_line.SetActive(false);
@@ -184,7 +183,6 @@ public class aim_mark_con : MonoBehaviour
                 root_ball.SetActive(false);
                 root_bounce_line.SetActive(false);
                 root_bounce_line2.SetActive(false);
-                cache_range = range + 0.9f;
 
             }else if(type == 2) 
             {
@@ -193,7 +191,6 @@ public class aim_mark_con : MonoBehaviour
                 root_ball.SetActive(true);
                 root_bounce_line.SetActive(false);
                 root_bounce_line2.SetActive(false);
-                cache_range = range;
 
             }else if(type == 3)
             {
@@ -202,7 +199,6 @@ public class aim_mark_con : MonoBehaviour
                 root_ball.SetActive(false);
                 root_bounce_line.SetActive(true);
                 root_bounce_line2.SetActive(true);
-                cache_range = range;
 
             }
         }
