@@ -282,7 +282,7 @@ public class ani_con:MonoBehaviour
 			}
 		}
 		if(showtime>0){
-			showtime-=Time.deltaTime*1;
+			showtime-=Time.deltaTime;
 		}
 		}
 

@@ -26,7 +26,7 @@ public class block_con : MonoBehaviour
 	public void Start()
 	{
 		//Find 
-		manager = (FindObjectOfType(typeof(lanridex_client_manager)) as lanridex_client_manager);
+		manager = FindObjectOfType<lanridex_client_manager>();
 		//Find版本有unity限制，Find不可以访问不活跃的对象，所以直接挂件去Find然后Invoke开启检查
 		if(manager)
 		{

@@ -32,7 +32,7 @@ public class block_mark : MonoBehaviour
 		if(!this.block_con)
 		{
 			//没有电源箱，就去找一个，不确定是否要常常Find
-			this.block_con = (FindObjectOfType(typeof(block_con)) as block_con);
+			this.block_con = FindObjectOfType<block_con>();
 		}
 		
 		// The index is picked from the whole array, but only the first three renderers are turned

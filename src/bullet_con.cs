@@ -253,7 +253,7 @@ public class bullet_con : MonoBehaviour
 			// Flight time is distance divided by (sp - spb); for example 12 units at sp 8, spb 2
 			// gives 2 s, and v_speed is 20/2.2, about 9.1. If sp equals spb the division is by
 			// zero.
-			final_life = Vector3.Distance(transform.position,aim_pos)/(sp*1f-spb);
+			final_life = Vector3.Distance(transform.position,aim_pos)/(sp-spb);
 			v_speed = 20f/(final_life+0.2f);
 		}
 		
@@ -309,7 +309,7 @@ public class bullet_con : MonoBehaviour
 		}
 		
 		if(dead_born_prefab){
-			GameObject b_item = (GameObject)Instantiate(dead_born_prefab,transform.position,dead_born_prefab.transform.rotation);
+			GameObject b_item = Instantiate(dead_born_prefab,transform.position,dead_born_prefab.transform.rotation);
 			bullet_con bc = b_item.GetComponent<bullet_con>();
 			// The spawned child copies every stat of this bullet with nostef 0, so it plays its
 			// own start effect.

@@ -59,7 +59,7 @@ public class cam_con : MonoBehaviour
         if (Screen.dpi != 0)
         {
             if (Screen.dpi == 480) screen_multi = 1;
-            else screen_multi = Screen.dpi / (320.1f);
+            else screen_multi = Screen.dpi / 320.1f;
         }
         #endregion
         // The aiming plane defaults to y = 0.3. With a character assigned it sits 0.1 above the
@@ -76,11 +76,11 @@ public class cam_con : MonoBehaviour
         {
             bush_all[i] = bush_them[i].GetComponent<block_mark>();
         }
-        aim_mark_con = (aim_mark_con)FindObjectOfType(typeof(aim_mark_con));
+        aim_mark_con = FindObjectOfType<aim_mark_con>();
 
         // The height/width ratio sets the camera distance in refresh_bush. For example, 1080/1920
         // = 0.5625 places the camera at y 27.44, z −26.88.
-        sr = (float)Screen.height / (float)Screen.width;
+        sr = (float)Screen.height / Screen.width;
         if (scene_manager.game_mode == 2)
         {
             // Bush and vision refresh runs on a timer instead of every frame. Game mode 2 uses a
@@ -101,14 +101,14 @@ public class cam_con : MonoBehaviour
         GameObject bloodm;
         if (type == 0)
         {
-            bloodm = Instantiate(blood_enemy, pos, blood_enemy.transform.rotation) as GameObject;
+            bloodm = Instantiate(blood_enemy, pos, blood_enemy.transform.rotation);
         }else if (type == 1)
         {
-            bloodm = Instantiate(blood_owner, pos, blood_owner.transform.rotation) as GameObject;
+            bloodm = Instantiate(blood_owner, pos, blood_owner.transform.rotation);
         }
         else
         {
-            bloodm = Instantiate(blood_heal, pos, blood_heal.transform.rotation) as GameObject;
+            bloodm = Instantiate(blood_heal, pos, blood_heal.transform.rotation);
         }
         blood_show bs;
         bs = bloodm.GetComponent<blood_show>();
@@ -268,7 +268,7 @@ public class cam_con : MonoBehaviour
                         }
                     }
                     float cc;
-                    cc = Mathf.Clamp(1 * bshow_v * 1, 0, 1);
+                    cc = Mathf.Clamp(bshow_v, 0, 1);
                     // RGB is set equal to alpha, so a see-through bush is also darkened. bshow_v
                     // never leaves 0.15..1, so the clamp does not change it.
                     bush_all[i].bush_render[bush_all[i].bush_id].material.color = new Color(cc, cc, cc, bshow_v);
@@ -316,7 +316,7 @@ public class cam_con : MonoBehaviour
             // Super fill is the current charge over the charge needed. The button appears only
             // when the charge reaches the requirement, and it is enlarged and red while super is
             // armed.
-            super_show.fillAmount = (float)cha_con.super_count / (float)cha_con.data_con.cha_data.super_charge;
+            super_show.fillAmount = (float)cha_con.super_count / cha_con.data_con.cha_data.super_charge;
             if(cha_con.super_count >= cha_con.data_con.cha_data.super_charge)
             {
                 if(super_button.gameObject.activeSelf == false)
@@ -438,7 +438,7 @@ public class cam_con : MonoBehaviour
                     // UI position is (pixel minus screen centre) / screen height × 1450, which
                     // maps screen pixels into the UI's height-based units. The knob is drawn 5% of
                     // screen height from the origin, in the drag direction.
-                    left_joy_point.localPosition = new Vector3((((left_org + left_dir.normalized * 0.05f * (float)Screen.height).x - Screen.width / 2) / Screen.height) * 1450, (((left_org + left_dir.normalized * 0.05f * (float)Screen.height).y - Screen.height / 2) / Screen.height) * 1450, 0);
+                    left_joy_point.localPosition = new Vector3((((left_org + left_dir.normalized * 0.05f * Screen.height).x - Screen.width / 2) / Screen.height) * 1450, (((left_org + left_dir.normalized * 0.05f * Screen.height).y - Screen.height / 2) / Screen.height) * 1450, 0);
                     left_joy_diban.localPosition = new Vector3(((left_org.x - Screen.width / 2) / Screen.height) * 1450, ((left_org.y - Screen.height / 2) / Screen.height) * 1450, 0);
 
                     move_dir = cam.transform.TransformDirection(left_dir.x, 0, left_dir.y);
@@ -476,7 +476,7 @@ public class cam_con : MonoBehaviour
                     right_length = right_length / Screen.height;
 
 
-                    right_joy_point.localPosition = new Vector3((((right_org + right_dir.normalized * 0.06f * (float)Screen.height).x - Screen.width / 2) / Screen.height) * 1450, (((right_org + right_dir.normalized * 0.06f * (float)Screen.height).y - Screen.height / 2) / Screen.height) * 1450, 0);
+                    right_joy_point.localPosition = new Vector3((((right_org + right_dir.normalized * 0.06f * Screen.height).x - Screen.width / 2) / Screen.height) * 1450, (((right_org + right_dir.normalized * 0.06f * Screen.height).y - Screen.height / 2) / Screen.height) * 1450, 0);
                     right_joy_diban.localPosition = new Vector3(((right_org.x - Screen.width / 2) / Screen.height) * 1450, ((right_org.y - Screen.height / 2) / Screen.height) * 1450, 0);//1450 overScreen
 
                     // Aim distance in world units is (drag fraction − 0.016 × screen_multi)
@@ -593,7 +593,7 @@ public class cam_con : MonoBehaviour
                     }
                     left_dir = Input.touches[i].position - left_org;
 
-                    left_joy_point.localPosition = new Vector3((((left_org + left_dir.normalized * 0.05f * (float)Screen.height).x - Screen.width / 2) / Screen.height) * 1450, (((left_org + left_dir.normalized * 0.05f * (float)Screen.height).y - Screen.height / 2) / Screen.height) * 1450, 0);
+                    left_joy_point.localPosition = new Vector3((((left_org + left_dir.normalized * 0.05f * Screen.height).x - Screen.width / 2) / Screen.height) * 1450, (((left_org + left_dir.normalized * 0.05f * Screen.height).y - Screen.height / 2) / Screen.height) * 1450, 0);
                     left_joy_diban.localPosition = new Vector3(((left_org.x - Screen.width / 2) / Screen.height) * 1450, ((left_org.y - Screen.height / 2) / Screen.height) * 1450, 0);
 
                     move_dir = cam.transform.TransformDirection(left_dir.x, 0, left_dir.y);

@@ -93,7 +93,7 @@ public class defend_con : MonoBehaviour
         }
         hp_white.text = hp.ToString();
         hp_black.text = hp_white.text;
-        hp_owner.transform.localScale = new Vector3((float)hp / (float)max_hp, 1, 1);
+        hp_owner.transform.localScale = new Vector3((float)hp / max_hp, 1, 1);
         hp_enemy.transform.localScale = hp_owner.transform.localScale;
         if (cam_con.team_id == team_id)
         {

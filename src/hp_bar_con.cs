@@ -17,7 +17,7 @@ public class hp_bar_con : MonoBehaviour
             return;
         }
         transform.position = state_con.transform.position;
-        hp_bar.localScale = new Vector3((float)state_con.hp / (float)state_con.data_con.cha_data.max_hp, 1, 1);
+        hp_bar.localScale = new Vector3((float)state_con.hp / state_con.data_con.cha_data.max_hp, 1, 1);
         hp_text.text = state_con.hp.ToString();
         name_text.text = state_con.player_name;
     }

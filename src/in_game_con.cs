@@ -52,7 +52,7 @@ public class in_game_con : MonoBehaviour {
 			robo_mode.SetActive(true);
 		}
 
-		lanridex_client_manager = (lanridex_client_manager)GameObject.FindObjectOfType(typeof(lanridex_client_manager));
+		lanridex_client_manager = FindObjectOfType<lanridex_client_manager>();
 		if(lanridex_client_manager){
 			lanridex_client_manager.in_game_con = this;
 			lanridex_client_manager.lanridex_client.battle_login();
@@ -86,12 +86,12 @@ public class in_game_con : MonoBehaviour {
 		// Labels are always laid out with the local team on the team0 side, so for team 1 every
 		// score and bar is swapped.
 		if(cam_con.team_id == 0){
-			team0_robo_label.text = (Mathf.Round((float)team0_robo / (float)scene_manager.max_robo_hp * 100f)).ToString() + "%";
-			team1_robo_label.text = (Mathf.Round((float)team1_robo / (float)scene_manager.max_robo_hp * 100f)).ToString() + "%";
+			team0_robo_label.text = Mathf.Round((float)team0_robo / scene_manager.max_robo_hp * 100f).ToString() + "%";
+			team1_robo_label.text = Mathf.Round((float)team1_robo / scene_manager.max_robo_hp * 100f).ToString() + "%";
 			// Bar width is the hp fraction of max_robo_hp; a max of zero would give an infinite or
 			// NaN scale.
-			robo_hp_bar_team0.localScale = new Vector3((float)team0_robo / (float)scene_manager.max_robo_hp, 1, 1);
-			robo_hp_bar_team1.localScale = new Vector3((float)team1_robo / (float)scene_manager.max_robo_hp, 1, 1);
+			robo_hp_bar_team0.localScale = new Vector3((float)team0_robo / scene_manager.max_robo_hp, 1, 1);
+			robo_hp_bar_team1.localScale = new Vector3((float)team1_robo / scene_manager.max_robo_hp, 1, 1);
 			team0_head_label.text = team0_head.ToString();
 			team1_head_label.text = team1_head.ToString();
 			team0_gem_label.text = team0_gem.ToString();
@@ -114,10 +114,10 @@ public class in_game_con : MonoBehaviour {
 				}
 			}
 		}else{
-			team0_robo_label.text = (Mathf.Round((float)team1_robo / (float)scene_manager.max_robo_hp * 100f)).ToString() + "%";
-			team1_robo_label.text = (Mathf.Round((float)team0_robo / (float)scene_manager.max_robo_hp * 100f)).ToString() + "%";
-			robo_hp_bar_team0.localScale = new Vector3((float)team1_robo / (float)scene_manager.max_robo_hp, 1, 1);
-			robo_hp_bar_team1.localScale = new Vector3((float)team0_robo / (float)scene_manager.max_robo_hp, 1, 1);
+			team0_robo_label.text = Mathf.Round((float)team1_robo / scene_manager.max_robo_hp * 100f).ToString() + "%";
+			team1_robo_label.text = Mathf.Round((float)team0_robo / scene_manager.max_robo_hp * 100f).ToString() + "%";
+			robo_hp_bar_team0.localScale = new Vector3((float)team1_robo / scene_manager.max_robo_hp, 1, 1);
+			robo_hp_bar_team1.localScale = new Vector3((float)team0_robo / scene_manager.max_robo_hp, 1, 1);
 			team0_head_label.text = team1_head.ToString();
 			team1_head_label.text = team0_head.ToString();
 			team0_gem_label.text = team1_gem.ToString();

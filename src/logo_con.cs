@@ -22,7 +22,7 @@ public class logo_con : MonoBehaviour {
 		// Marks the login scene for the manager; this static write happens before the instance
 		// lookup, so it is set even when no manager exists.
 		lanridex_client_manager.unity_scene_id = 1;
-		lanridex_client_manager = (lanridex_client_manager)GameObject.FindObjectOfType(typeof(lanridex_client_manager));
+		lanridex_client_manager = FindObjectOfType<lanridex_client_manager>();
 		if(lanridex_client_manager){
 			lanridex_client_manager.logo_con = this;
 			lanridex_client_manager.lanridex_client.connect_to_lobby(bs_class.lobby_ip, bs_class.lobby_port);

@@ -318,13 +318,13 @@ public class mainbar : MonoBehaviour
         if (arena_rank < 9)
         {
             arena_trophy_label.text = bs_class.player_data.total_trophy.ToString() + " / " + bs_class.player_base_data.arena_step[arena_rank + 1].ToString();
-            progressbar.value = (bs_class.player_data.total_trophy) / (float)(bs_class.player_base_data.arena_step[arena_rank + 1]);
+            progressbar.value = bs_class.player_data.total_trophy / (float)bs_class.player_base_data.arena_step[arena_rank + 1];
 
         }
         else
         {
             arena_trophy_label.text = bs_class.player_data.total_trophy.ToString() + " / " + bs_class.player_base_data.arena_step[9].ToString();
-            progressbar.value = (bs_class.player_data.total_trophy) / (float)(bs_class.player_base_data.arena_step[9]);
+            progressbar.value = bs_class.player_data.total_trophy / (float)bs_class.player_base_data.arena_step[9];
         }
     }
 
@@ -1006,7 +1006,7 @@ public class mainbar : MonoBehaviour
                 {
                     // Fragment levels are paid with that character's own fragments rather than
                     // soul stones.
-                    if ((bs_class.cha_player_data[id_n].frag_count) >= bs_class.player_base_data.cha_frag_price[bs_class.cha_player_data[id_n].frag_lv])
+                    if (bs_class.cha_player_data[id_n].frag_count >= bs_class.player_base_data.cha_frag_price[bs_class.cha_player_data[id_n].frag_lv])
                     {
                         bs_class.cha_player_data[id_n].frag_count -= bs_class.player_base_data.cha_frag_price[bs_class.cha_player_data[id_n].frag_lv];
                         bs_class.cha_player_data[id_n].frag_lv += 1;
@@ -1032,9 +1032,9 @@ public class mainbar : MonoBehaviour
             daily_starplayer_label.text = bs_class.player_data.daily_mission.starplayer.ToString() + " / 10";
             daily_recharge_any_label.text = bs_class.player_data.daily_mission.recharge.ToString() + " / 1";
 
-            daily_winten_progress.value = bs_class.player_data.daily_mission.winner / (float)10;
-            daily_starplayer_progress.value = bs_class.player_data.daily_mission.starplayer / (float)10;
-            daily_recharge_progress.value = bs_class.player_data.daily_mission.recharge / (float)1;
+            daily_winten_progress.value = bs_class.player_data.daily_mission.winner / 10f;
+            daily_starplayer_progress.value = bs_class.player_data.daily_mission.starplayer / 10f;
+            daily_recharge_progress.value = bs_class.player_data.daily_mission.recharge / 1f;
 
             daily_winten_button.SetActive(false);
             daily_winten_collected_mark.SetActive(false);

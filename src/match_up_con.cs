@@ -24,7 +24,7 @@ public class match_up_con : MonoBehaviour
 		// Set through the type before the instance is looked up, so unity_scene_id is static here.
 		lanridex_client_manager.unity_scene_id = 3;
 		
-		lanridex_client_manager = (lanridex_client_manager)FindObjectOfType(typeof(lanridex_client_manager));
+		lanridex_client_manager = FindObjectOfType<lanridex_client_manager>();
 		lanridex_client_manager.match_up_con = this;
 	
 		in_go_battle = false;

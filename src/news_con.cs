@@ -74,7 +74,7 @@ public class news_con : MonoBehaviour
 		news_button_con_all = new news_button_con[news_collect.Length];
 		for(int i = 0;i<news_collect.Length;i++)
 		{
-			GameObject nb = (GameObject)Instantiate(news_button_con_org.gameObject,news_button_con_org.transform.position,news_button_con_org.transform.rotation);
+			GameObject nb = Instantiate(news_button_con_org.gameObject,news_button_con_org.transform.position,news_button_con_org.transform.rotation);
         	nb.transform.parent = news_button_con_org.transform.parent;
         	nb.transform.localScale = news_button_con_org.transform.localScale;
 			

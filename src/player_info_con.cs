@@ -114,7 +114,7 @@ public class player_info_con : MonoBehaviour
 		// level. For example, lv 3 with exp 70: full exp for 2 levels is 20+30 = 50, so the label
 		// reads "20 / 40" and the bar is at 0.5.
 		player_exp_label.text = (player_info.exp - get_full_exp(player_info.lv-1)).ToString() + " / " + ((player_info.lv-1)*10 + 20).ToString();
-		player_exp_bar.localScale = new Vector3((((float)player_info.exp - (float)get_full_exp(player_info.lv-1))/((float)(player_info.lv-1)*10 + 20)),1,1);
+		player_exp_bar.localScale = new Vector3(((float)player_info.exp - get_full_exp(player_info.lv-1))/((player_info.lv-1)*10 + 20),1,1);
 		
 		total_trophy_label.text = player_info.total_trophy.ToString();
 		high_trophy_label.text = player_info.high_trophy.ToString();

@@ -12,7 +12,7 @@ public class powerbox_con : MonoBehaviour
     public scene_manager scene_manager;
     void Start()
     {
-        scene_manager = (scene_manager)FindObjectOfType(typeof(scene_manager));
+        scene_manager = FindObjectOfType<scene_manager>();
     }
     public void box_get_damage(int dmg, bool isreal)
     {

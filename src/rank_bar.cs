@@ -19,7 +19,7 @@ public class rank_bar : MonoBehaviour
         all_rank_button = new rank_button[100];
 		for(int i = 0 ; i < 100 ; i++)
 		{
-			GameObject nrb = (GameObject)Instantiate(rank_button_org,rank_button_org.transform.position,rank_button_org.transform.rotation);
+			GameObject nrb = Instantiate(rank_button_org,rank_button_org.transform.position,rank_button_org.transform.rotation);
         	nrb.transform.parent = rank_button_org.transform.parent;
         	nrb.transform.localPosition = rank_button_org.transform.localPosition;
         	nrb.transform.localScale = rank_button_org.transform.localScale;

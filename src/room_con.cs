@@ -7,7 +7,7 @@ public class room_con : MonoBehaviour
 	{
 		// Registers itself with the client manager so lobby callbacks reach this screen; without a
 		// manager every network call below is skipped.
-		this.lanridex_client_manager = (lanridex_client_manager)UnityEngine.Object.FindObjectOfType(typeof(lanridex_client_manager));
+		this.lanridex_client_manager = FindObjectOfType<lanridex_client_manager>();
 		if (this.lanridex_client_manager)
 		{
 			this.lanridex_client_manager.room_con = this;

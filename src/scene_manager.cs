@@ -81,7 +81,7 @@ public class scene_manager : MonoBehaviour
 		}
 		scene_manager.in_game = true;
 		scene_manager.max_robo_hp = 16000;
-		this.manager = (lanridex_client_manager)UnityEngine.Object.FindObjectOfType(typeof(lanridex_client_manager));
+		this.manager = FindObjectOfType<lanridex_client_manager>();
 		this.all_powerbox = (UnityEngine.Object.FindObjectsOfType(typeof(powerbox_con)) as powerbox_con[]);
 		if (this.manager)
 		{
@@ -299,8 +299,8 @@ public class scene_manager : MonoBehaviour
 			{
 				// Server time 0 to 1500 shrinks the fire width from 80 to 0; at 750 the width is
 				// 40 and the rate 750/5.1+5, about 152.
-				emission.rateOverTime = (float)(1500 - scene_manager.server_time) / 5.1f + 5f;
-				scene_manager.fire_width = 80f * ((1500f - (float)scene_manager.server_time) / 1500f);
+				emission.rateOverTime = (1500 - scene_manager.server_time) / 5.1f + 5f;
+				scene_manager.fire_width = 80f * ((1500f - scene_manager.server_time) / 1500f);
 				shape.scale = new Vector3(3f + scene_manager.fire_width, 0f, 3f + scene_manager.fire_width);
 				// Thickness grows as the width shrinks, e.g. width 40 gives 0.185.
 				shape.boxThickness = new Vector3(6.6f / scene_manager.fire_width + 0.02f, 0f, 6.6f / scene_manager.fire_width + 0.02f);
@@ -379,7 +379,7 @@ public class scene_manager : MonoBehaviour
 			{
 				if (gem.Count > i * 3 + 2 && !this.check_gem(gem[i * 3]))
 				{
-					Vector3 position = new Vector3((float)gem[i * 3 + 1] * 0.05f, 0.05f, (float)gem[i * 3 + 2] * 0.05f);
+					Vector3 position = new Vector3(gem[i * 3 + 1] * 0.05f, 0.05f, gem[i * 3 + 2] * 0.05f);
 					GameObject original = (GameObject)Resources.Load("gem");
 					GameObject gem_obj = UnityEngine.Object.Instantiate<GameObject>(original, position, base.transform.rotation);
 					gem_con new_gem = gem_obj.GetComponent<gem_con>();
@@ -440,7 +440,7 @@ public class scene_manager : MonoBehaviour
 		{
 			if (powerup.Length > i * 3 + 2 && !this.borned_powerup_id.Contains(powerup[i * 3]))
 			{
-				Vector3 position = new Vector3((float)powerup[i * 3 + 1] * 0.05f, 0.05f, (float)powerup[i * 3 + 2] * 0.05f);
+				Vector3 position = new Vector3(powerup[i * 3 + 1] * 0.05f, 0.05f, powerup[i * 3 + 2] * 0.05f);
 				GameObject original = (GameObject)Resources.Load("powerup");
 				GameObject powerup_obj = UnityEngine.Object.Instantiate<GameObject>(original, position, base.transform.rotation);
 				powerup_con new_powerup = powerup_obj.GetComponent<powerup_con>();
