@@ -126,7 +126,7 @@ public class cha_con : MonoBehaviour
                 {
                     // Low drag lets the directly set velocity carry. The agent branch uses drag 10
                     // so the body stops quickly once the agent drives it.
-                    rb.drag = 1; ;
+                    rb.drag = 1;
                     move_pos = transform.position;
                     if(agent.enabled)
                     {

@@ -596,9 +596,7 @@ public class lanridex_client
     /// </summary>
     public net_data_back json_decode(string str)
     {
-        net_data_back gm = new net_data_back() ;
-        gm = JsonConvert.DeserializeObject<net_data_back>(str);
-        return gm;
+        return JsonConvert.DeserializeObject<net_data_back>(str);
     }
     /// <summary>
     /// Hashtable keys become JSON property names; nested objects such as net_cha_data and lists are
@@ -606,8 +604,7 @@ public class lanridex_client
     /// </summary>
     public string json_encode(Hashtable data)
     {
-        string str = JsonConvert.SerializeObject(data);
-        return str;
+        return JsonConvert.SerializeObject(data);
     }
     public void _ConnectCallback(System.IAsyncResult a)
     {

@@ -15,7 +15,6 @@ public class loading : MonoBehaviour {
 			if(scene_manager.game_mode == 0){
 				battle_scene_name = "bf_gem_" + scene_manager.scene_id.ToString();
 			} else if(scene_manager.game_mode == 1){
-				battle_scene_name = "bf_star_0";
 				battle_scene_name = "bf_star_" + scene_manager.scene_id.ToString();
 			}else if(scene_manager.game_mode == 2){
 				battle_scene_name = "bf_fire_0";

@@ -64,10 +64,9 @@ public class logo_con : MonoBehaviour {
 							bs_class.map_base_data = base_data_collect.map_base_data;
 							bs_class.player_base_data = base_data_collect.player_base_data;
 							bs_class.cha_base_data = base_data_collect.cha_base_data;
-							int god_time_left = base_data_collect.day_time_left;
 							// The server gives seconds left in the day; it is turned into a local
 							// end time string.
-							bs_class.day_end_time = System.DateTime.Now.AddSeconds(god_time_left).ToString();
+							bs_class.day_end_time = System.DateTime.Now.AddSeconds(base_data_collect.day_time_left).ToString();
 							ready_to_login();
 						}else{
 							server_busy();

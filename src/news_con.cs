@@ -46,8 +46,7 @@ public class news_con : MonoBehaviour
 
 		form.AddField("game_code",bs_class.game_code);
 		
-		string type = "android_eng";
-		form.AddField("type",type);
+		form.AddField("type","android_eng");
 		
 		WWW www = new WWW(bs_class.server_url+"bs_get_news.php",form);
 		yield return www;
@@ -96,7 +95,7 @@ public class news_con : MonoBehaviour
 			}
 			else
 			{
-				nb.name = "" + i.ToString();
+				nb.name = i.ToString();
 			}
 			
 			nb.SetActive(true);

@@ -176,8 +176,7 @@ public class room_con : MonoBehaviour
 		net_cha_data data = new net_cha_data();
 		data.player_id = bs_class.player_id;
 		data.cha_id = room_con.player_self.cha_id;
-		int store_id = 0;
-		store_id = this.get_store_id(data.cha_id);
+		int store_id = this.get_store_id(data.cha_id);
 		data.cha_trophy = bs_class.cha_player_data[store_id].trophy;
 		data.cha_hp_lv = bs_class.cha_player_data[store_id].hp_lv;
 		data.cha_atk_lv = bs_class.cha_player_data[store_id].atk_lv;

@@ -97,11 +97,11 @@ public class scene_manager : MonoBehaviour
 		// spawns starts at 3; an empty born_pos would loop forever.
 		if (scene_manager.game_mode == 2)
 		{
-			int i = scene_manager.room_id;
-			for (; i >= this.born_pos.Length; i -= this.born_pos.Length)
+			pos_id = scene_manager.room_id;
+			while (pos_id >= this.born_pos.Length)
 			{
+				pos_id -= this.born_pos.Length;
 			}
-			pos_id = i;
 		}
 		if (lanridex_client_manager.players != null)
 		{
@@ -265,7 +265,6 @@ public class scene_manager : MonoBehaviour
 		{
 			this.music.Play();
 		}
-		yield break;
 	}
 
 	public void check_scene()
@@ -393,12 +392,7 @@ public class scene_manager : MonoBehaviour
 
 	public bool check_gem(int gid)
 	{
-		bool result = false;
-		if (this.borned_gem_id.Contains(gid))
-		{
-			result = true;
-		}
-		return result;
+		return this.borned_gem_id.Contains(gid);
 	}
 
 	public void scene_manager_gem_dead(int id, bool needreport)
@@ -558,7 +552,6 @@ public class scene_manager : MonoBehaviour
 		this.manager.lanridex_client.disconnect_battle();
 		loading.scenename = "battle_end";
 		SceneManager.LoadScene("loading", LoadSceneMode.Single);
-		yield break;
 	}
 
 	public defend_con defend_con_team0;

@@ -18,7 +18,6 @@ public class server_busy : MonoBehaviour
 	{
 		yield return new WaitForSeconds(3f);
 		this.tryagain_button.SetActive(true);
-		yield break;
 	}
 
 	public void ui_try_again()
