@@ -679,18 +679,18 @@ public class ani_con:MonoBehaviour
 	/// "cha/" if it is not found.
 	/// </summary>
 	public void ani_con_set_bullet_net(string nm,int atid,int buid,int posx,int posz,int hp){
-		bool isghave=false;
+		bool found=false;
 		for(int i=0;i<pre_bullet_super.Count;i++){
 			if(pre_bullet_super[i]!=null) {
 				if(pre_bullet_super[i].attack_id==atid && pre_bullet_super[i].bullet_id==buid){
 					pre_bullet_super[i].transform.position=new Vector3(posx*0.01f,pre_bullet_super[i].transform.position.y,posz*0.01f);
 					pre_bullet_super[i].hp=hp;
-					isghave=true;
+					found=true;
 					break;
 				}
 			}
 		}
-		if(!isghave){
+		if(!found){
 					GameObject n = Instantiate ((GameObject)Resources.Load("cha/"+nm), new Vector3(posx*0.01f,0.05f,posz*0.01f), transform.rotation);
 					bullet_con b = n.GetComponent<bullet_con> ();
 					b.setup_bullet(data_con.cha_data.super_damage,data_con.cha_data.super_dis,data_con.cha_data.super_speed,data_con.cha_data.super_speed_bias*rand_table[bias_rand_count]*0.2f,data_con.cha_data.super_life,b.transform.position,data_con.cha_data.super_bullet_push_dis,data_con.cha_data.super_bullet_push_time,data_con.cha_data.super_bullet_push_type,data_con.cha_data.super_toxic_damage,data_con.cha_data.super_toxic_time,this,state_con.team_id,netobj.ismine,atid,buid,1);

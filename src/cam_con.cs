@@ -69,8 +69,7 @@ public class cam_con : MonoBehaviour
         {
             ground = new Plane(Vector3.up, Vector3.up * (cha_con.transform.position.y + 0.1f));
         }
-        GameObject[] bush_them;
-        bush_them = GameObject.FindGameObjectsWithTag("bush");
+        GameObject[] bush_them = GameObject.FindGameObjectsWithTag("bush");
         bush_all = new block_mark[bush_them.Length];
         for (int i = 0; i < bush_them.Length; i++)
         {
@@ -110,8 +109,7 @@ public class cam_con : MonoBehaviour
         {
             bloodm = Instantiate(blood_heal, pos, blood_heal.transform.rotation);
         }
-        blood_show bs;
-        bs = bloodm.GetComponent<blood_show>();
+        blood_show bs = bloodm.GetComponent<blood_show>();
         bs.setup_blood(dmg, pos);
         bloodm.SetActive(true);
     }
@@ -123,19 +121,17 @@ public class cam_con : MonoBehaviour
     {
         cha_con = cc;
         cha_con.can_control = true;
-        state_con ssc;
-        ssc = cha_con.gameObject.GetComponent<state_con>();
+        state_con ssc = cha_con.gameObject.GetComponent<state_con>();
         team_id = ssc.team_id;
         player_id = ssc.player_id;
-        GameObject[] bush_them;
-        bush_them = GameObject.FindGameObjectsWithTag("Player");
-        state_all = new state_con[bush_them.Length];
+        GameObject[] player_them = GameObject.FindGameObjectsWithTag("Player");
+        state_all = new state_con[player_them.Length];
         
-        for (int i = 0; i < bush_them.Length; i++)
+        for (int i = 0; i < player_them.Length; i++)
         {
-            state_con cc2 = bush_them[i].GetComponent<state_con>();
-            state_all[i] = cc2;
-            ani_con acc = cc2.gameObject.GetComponent<ani_con>();
+            state_con sc = player_them[i].GetComponent<state_con>();
+            state_all[i] = sc;
+            ani_con acc = sc.gameObject.GetComponent<ani_con>();
             acc.ani_setup_cha_mark();
         }
     }
@@ -163,10 +159,9 @@ public class cam_con : MonoBehaviour
                         reborn_mask.SetActive(true);
                         reborn_time_label.gameObject.SetActive(true);
                     }
-                    int ceil_ts;
                     // The countdown is 5.8 seconds minus the time since death, rounded and floored
                     // at 0. For example, 2.0 s after death gives round(3.8) = 4, and 6 s gives 0.
-                    ceil_ts = (int)Mathf.Round(5.8f - (Time.time - cha_con.state_con.dead_time));
+                    int ceil_ts = (int)Mathf.Round(5.8f - (Time.time - cha_con.state_con.dead_time));
                     if (ceil_ts < 0) ceil_ts = 0;
                     reborn_time_label.text = ceil_ts.ToString();
                 }
@@ -191,46 +186,42 @@ public class cam_con : MonoBehaviour
                 // entries are skipped.
                 if (bush_all[i] && bush_all[i].bush_render[bush_all[i].bush_id].enabled)
                 {
-                    float bshow_v;
-                    bshow_v = 1;
+                    float bshow_v = 1;
                     for (int j = 0; j < state_all.Length; j++)
                     {
                         //////////////player pos to bush mark 
-                        float dis_mj;
-                        dis_mj = simpedis(state_all[j].pos, bush_all[i].pos);
+                        float dis_mj = simpedis(state_all[j].pos, bush_all[i].pos);
                         if (state_all[j].team_id == cha_con.state_con.team_id)
                         {
-                            float target5;
-                            target5 = 1f;
+                            float ally_alpha = 1f;
                             if(dis_mj < state_all[j].data_con.cha_data.view_range)
                             {
                                 // An ally inside its view range fades the bush from alpha 0.15 at
                                 // distance 0 toward 0.65 at the range edge. For example,
                                 // view_range 6 and distance 3 give 0.15 + 0.25 = 0.4. Outside the
                                 // range it leaves the bush at 1.
-                                target5 = 0.15f + Mathf.Clamp(dis_mj * 0.5f / state_all[j].data_con.cha_data.view_range, 0, 0.85f);
+                                ally_alpha = 0.15f + Mathf.Clamp(dis_mj * 0.5f / state_all[j].data_con.cha_data.view_range, 0, 0.85f);
                             }
                             // The bush keeps the lowest alpha any player asks for, so the nearest
                             // viewer decides how transparent it is.
-                            if(bshow_v > target5)
+                            if(bshow_v > ally_alpha)
                             {
-                                bshow_v = target5;
+                                bshow_v = ally_alpha;
                             }
                         }
                         else
                         {
-                            float target6;
-                            target6 = 1;
+                            float enemy_alpha = 1;
                             // An enemy only fades a bush when it is within 1.3 units and its
                             // showtime is still positive. This is the same curve as for allies,
                             // with 1.3 as the range.
                             if (dis_mj < 1.3f && state_all[j].ani_con.showtime > 0)
                             {
-                                target6 = 0.15f + Mathf.Clamp(dis_mj * 0.5f / 1.3f, 0, 0.85f);
+                                enemy_alpha = 0.15f + Mathf.Clamp(dis_mj * 0.5f / 1.3f, 0, 0.85f);
                             }
-                            if (bshow_v > target6)
+                            if (bshow_v > enemy_alpha)
                             {
-                                bshow_v = target6;
+                                bshow_v = enemy_alpha;
                             }
                         }
                         // Any player, of either team, whose mark is within 0.7 of a bush mark is
@@ -246,14 +237,12 @@ public class cam_con : MonoBehaviour
                             // the hide.
                             if (dis_mj < 0.9f)
                             {
-                                bool other_stand;
-                                other_stand = false;
+                                bool other_stand = false;
                                 for (int l = 0; l < state_all.Length; l++)
                                 {
                                     if (state_all[l].team_id == cha_con.state_con.team_id)
                                     {
-                                        float dis_ml;
-                                        dis_ml = simpedis(state_all[j].pos, state_all[l].pos);
+                                        float dis_ml = simpedis(state_all[j].pos, state_all[l].pos);
                                         if(dis_ml < state_all[l].data_con.cha_data.view_range)
                                         {
                                             other_stand = true;
@@ -267,8 +256,7 @@ public class cam_con : MonoBehaviour
                             }
                         }
                     }
-                    float cc;
-                    cc = Mathf.Clamp(bshow_v, 0, 1);
+                    float cc = Mathf.Clamp(bshow_v, 0, 1);
                     // RGB is set equal to alpha, so a see-through bush is also darkened. bshow_v
                     // never leaves 0.15..1, so the clamp does not change it.
                     bush_all[i].bush_render[bush_all[i].bush_id].material.color = new Color(cc, cc, cc, bshow_v);
@@ -285,8 +273,6 @@ public class cam_con : MonoBehaviour
     public float simpedis(Vector3 a, Vector3 b)
     {
         float c, d;
-        c = 0;
-        d = 0;
         if(a.x > b.x)
         {
             c = a.x - b.x;
@@ -703,8 +689,7 @@ public class cam_con : MonoBehaviour
     {
         if (aim_mark_con && cha_con && cha_con.can_control)
         {
-            Vector3 aim_xz;
-            aim_xz = p - cha_con.transform.position;
+            Vector3 aim_xz = p - cha_con.transform.position;
             aim_xz.y = 0;
             aim_xz = aim_xz.normalized;
             // A target beyond attack range is pulled back along the horizontal direction to
@@ -727,16 +712,14 @@ public class cam_con : MonoBehaviour
     {
         if (aim_mark_con && cha_con && cha_con.can_control)
         {
-            Vector3 aim_xz;
-            aim_xz = p - cha_con.transform.position;
+            Vector3 aim_xz = p - cha_con.transform.position;
             aim_xz.y = 0;
             aim_xz = aim_xz.normalized;
             if (Vector3.Distance(p, cha_con.transform.position) > cha_con.data_con.cha_data.super_dis)
             {
                 p = cha_con.transform.position + aim_xz * cha_con.data_con.cha_data.super_dis;
             }
-            int action_type;
-            action_type = 0;
+            int action_type = 0;
             if (cha_con.can_super())
             {
                 action_type = 2;
@@ -747,8 +730,7 @@ public class cam_con : MonoBehaviour
     public Vector3 find_stand_pos(Vector3 pos)
     {
         UnityEngine.AI.NavMeshHit nh;
-        Vector3 nm;
-        nm = pos;
+        Vector3 nm = pos;
         // This snaps to the nearest NavMesh point within 3 units on any area. If none is found,
         // the input is returned unchanged.
         if (UnityEngine.AI.NavMesh.SamplePosition(pos, out nh, 3.0f, -1))
@@ -766,8 +748,7 @@ public class cam_con : MonoBehaviour
     }
     public void cam_cha_attack(Vector3 p)
     {
-        Vector3 aim_xz;
-        aim_xz = p - cha_con.transform.position;
+        Vector3 aim_xz = p - cha_con.transform.position;
         aim_xz.y = 0;
         aim_xz = aim_xz.normalized;
         if (Vector3.Distance(p, cha_con.transform.position) > cha_con.data_con.cha_data.attack_dis)
@@ -778,8 +759,7 @@ public class cam_con : MonoBehaviour
         // target already lies on the mesh, the direction is zero and it stays put.
         if (cha_con.data_con.net_cha_data.cha_id == 10)
         {
-            Vector3 sp;
-            sp = find_stand_pos(p);
+            Vector3 sp = find_stand_pos(p);
             aim_xz = sp - p;
             aim_xz = aim_xz.normalized;
             p = p + aim_xz * 0.3f;
@@ -792,8 +772,7 @@ public class cam_con : MonoBehaviour
     }
     public void cam_cha_super(Vector3 p)
     {
-        Vector3 aim_xz;
-        aim_xz = p - cha_con.transform.position;
+        Vector3 aim_xz = p - cha_con.transform.position;
         aim_xz.y = 0;
         aim_xz = aim_xz.normalized;
         if (Vector3.Distance(p, cha_con.transform.position) > cha_con.data_con.cha_data.super_dis)

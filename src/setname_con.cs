@@ -21,15 +21,15 @@ public class setname_con : MonoBehaviour
 		// The confirm button stays hidden for 6 s so one name change is not sent twice.
 		this.confirmbutton.SetActive(false);
 		base.StartCoroutine(this.waitrefresh());
-		WWWForm wwwform = new WWWForm();
-		wwwform.AddField("account_id", PlayerPrefs.GetInt("account_id"));
-		wwwform.AddField("password", PlayerPrefs.GetString("password"));
-		wwwform.AddField("game_code", bs_class.game_code);
-		wwwform.AddField("name", name);
-		wwwform.AddField("gem", 0);
-		WWW www = new WWW(bs_class.server_url + "bs_change_name.php", wwwform);
+		WWWForm form = new WWWForm();
+		form.AddField("account_id", PlayerPrefs.GetInt("account_id"));
+		form.AddField("password", PlayerPrefs.GetString("password"));
+		form.AddField("game_code", bs_class.game_code);
+		form.AddField("name", name);
+		form.AddField("gem", 0);
+		WWW www = new WWW(bs_class.server_url + "bs_change_name.php", form);
 		yield return www;
-		MonoBehaviour.print(www.text);
+		print(www.text);
 		// A reply of "error" or one that cannot be parsed leaves the player on this screen.
 		if (www.text != null && www.text != "error")
 		{
@@ -49,14 +49,12 @@ public class setname_con : MonoBehaviour
 				SceneManager.LoadScene("loading", LoadSceneMode.Single);
 			}
 		}
-		yield break;
 	}
 
 	public IEnumerator waitrefresh()
 	{
 		yield return new WaitForSeconds(6f);
 		this.confirmbutton.SetActive(true);
-		yield break;
 	}
 
 	public UILabel name_label;

@@ -95,7 +95,7 @@ public class shop_bar : MonoBehaviour
             {
 
                 net_data snd = new net_data();
-                data_collect snd2 = new data_collect();
+                data_collect data_back = new data_collect();
 
                 try
                 {
@@ -110,16 +110,16 @@ public class shop_bar : MonoBehaviour
                     {
                         try
                         {
-                            snd2 = Newtonsoft.Json.JsonConvert.DeserializeObject<data_collect>(snd.data);
+                            data_back = Newtonsoft.Json.JsonConvert.DeserializeObject<data_collect>(snd.data);
                         }
                         catch
                         {
                         }
-                        if (snd2 != null && snd2.cha_player_data != null && snd2.cha_player_data.Length > 0)
+                        if (data_back != null && data_back.cha_player_data != null && data_back.cha_player_data.Length > 0)
                         {
-                            bs_class.map_player_data = snd2.map_player_data;
-                            bs_class.player_data = snd2.player_data;
-                            bs_class.cha_player_data = snd2.cha_player_data;
+                            bs_class.map_player_data = data_back.map_player_data;
+                            bs_class.player_data = data_back.player_data;
+                            bs_class.cha_player_data = data_back.cha_player_data;
                            gameObject.SendMessage("mainbar_refresh_net", SendMessageOptions.DontRequireReceiver);
                             box_item = null;
                             try
@@ -368,7 +368,7 @@ public class shop_bar : MonoBehaviour
 			{
 				globe_refresh_id = 0;
 				net_data snd = new net_data();
-				data_collect snd2 = new data_collect();
+				data_collect data_back = new data_collect();
 
 
 				try
@@ -383,16 +383,16 @@ public class shop_bar : MonoBehaviour
 
 					try
 					{
-						snd2 = Newtonsoft.Json.JsonConvert.DeserializeObject<data_collect>(snd.data);
+						data_back = Newtonsoft.Json.JsonConvert.DeserializeObject<data_collect>(snd.data);
 					}
 					catch
 					{
 					}
-					if (snd2 != null && snd2.cha_player_data != null && snd2.cha_player_data.Length > 0)
+					if (data_back != null && data_back.cha_player_data != null && data_back.cha_player_data.Length > 0)
 					{
-						bs_class.map_player_data = snd2.map_player_data;
-						bs_class.player_data = snd2.player_data;
-						bs_class.cha_player_data = snd2.cha_player_data;
+						bs_class.map_player_data = data_back.map_player_data;
+						bs_class.player_data = data_back.player_data;
+						bs_class.cha_player_data = data_back.cha_player_data;
                         gameObject.SendMessage("mainbar_refresh_net", SendMessageOptions.DontRequireReceiver);
 					}
 				}
@@ -444,7 +444,7 @@ public class shop_bar : MonoBehaviour
 			{
 
 				net_data snd = new net_data();
-				data_collect snd2 = new data_collect();
+				data_collect data_back = new data_collect();
 
 				try
 				{
@@ -460,13 +460,13 @@ public class shop_bar : MonoBehaviour
 
 						try
 						{
-							snd2 = Newtonsoft.Json.JsonConvert.DeserializeObject<data_collect>(snd.data);
+							data_back = Newtonsoft.Json.JsonConvert.DeserializeObject<data_collect>(snd.data);
 
-							if (snd2.cha_player_data.Length > 0)
+							if (data_back.cha_player_data.Length > 0)
 							{
-								bs_class.map_player_data = snd2.map_player_data;
-								bs_class.player_data = snd2.player_data;
-								bs_class.cha_player_data = snd2.cha_player_data;
+								bs_class.map_player_data = data_back.map_player_data;
+								bs_class.player_data = data_back.player_data;
+								bs_class.cha_player_data = data_back.cha_player_data;
 								bs_class.player_name = snd.name;
 								gameObject.SendMessage("mainbar_refresh_net", SendMessageOptions.DontRequireReceiver);
 							}
