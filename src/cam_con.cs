@@ -80,7 +80,7 @@ public class cam_con : MonoBehaviour
         // The height/width ratio sets the camera distance in refresh_bush. For example, 1080/1920
         // = 0.5625 places the camera at y 27.44, z −26.88.
         sr = (float)Screen.height / Screen.width;
-        if (scene_manager.game_mode == 2)
+        if (scene_manager.game_mode == (int)GameMode.fire_mode)
         {
             // Bush and vision refresh runs on a timer instead of every frame. Game mode 2 uses a
             // slower 0.12 s interval.
@@ -152,7 +152,7 @@ public class cam_con : MonoBehaviour
             {
                 // The respawn mask is never shown in game mode 2 or after the battle ends. In
                 // those cases it is hidden if it is up.
-                if (scene_manager.game_mode != 2 && !scene_manager.battle_end)
+                if (scene_manager.game_mode != (int)GameMode.fire_mode && !scene_manager.battle_end)
                 {
                     if (reborn_mask && !reborn_mask.activeSelf)
                     {

@@ -12,13 +12,13 @@ public class loading : MonoBehaviour {
 			string battle_scene_name = string.Empty;
 			// Game mode numbers pick the scene family; the scene id is appended except in mode 2,
 			// which always loads one scene.
-			if(scene_manager.game_mode == 0){
+			if(scene_manager.game_mode == (int)GameMode.gem_mode){
 				battle_scene_name = "bf_gem_" + scene_manager.scene_id.ToString();
-			} else if(scene_manager.game_mode == 1){
+			} else if(scene_manager.game_mode == (int)GameMode.head_mode){
 				battle_scene_name = "bf_star_" + scene_manager.scene_id.ToString();
-			}else if(scene_manager.game_mode == 2){
+			}else if(scene_manager.game_mode == (int)GameMode.fire_mode){
 				battle_scene_name = "bf_fire_0";
-			}else if(scene_manager.game_mode == 3){
+			}else if(scene_manager.game_mode == (int)GameMode.robo_mode){
 				battle_scene_name = "bf_defend_" + scene_manager.scene_id.ToString();
 			}
 			scenename = battle_scene_name;

@@ -33,7 +33,7 @@ public class match_up_con : MonoBehaviour
 		
 		// Mode 2 fills rooms of 10, and every other mode rooms of 6. This must stay in step with
 		// on_match_up_info.
-		if(scene_manager.game_mode == 2)
+		if(scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
 			found_uilabel.text = "? / 10";
 		}
@@ -67,7 +67,7 @@ public class match_up_con : MonoBehaviour
 		player_found = pfd;
 		room_id = rid;
 		found_uilabel.text = player_found.ToString();
-		if(scene_manager.game_mode == 2)
+		if(scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
 			found_uilabel.text = found_uilabel.text + " / 10";
 			// A full room hides cancel so the match can no longer be left.

@@ -95,7 +95,7 @@ public class scene_manager : MonoBehaviour
 		int pos_id = 0;
 		// In mode 2 the spawn start is room_id wrapped into born_pos, e.g. room_id 13 with 5
 		// spawns starts at 3; an empty born_pos would loop forever.
-		if (scene_manager.game_mode == 2)
+		if (scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
 			pos_id = scene_manager.room_id;
 			while (pos_id >= this.born_pos.Length)
@@ -282,7 +282,7 @@ public class scene_manager : MonoBehaviour
 			this.manager.lanridex_client.battle_powerup_dead(this.powerup_report_id);
 			this.powerup_report_id.Clear();
 		}
-		if (scene_manager.game_mode == 2)
+		if (scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
 			this.update_fire();
 		}
@@ -290,7 +290,7 @@ public class scene_manager : MonoBehaviour
 
 	public void update_fire()
 	{
-		if (this.fire && scene_manager.game_mode == 2)
+		if (this.fire && scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
 			ParticleSystem.EmissionModule emission = this.fire.emission;
 			ParticleSystem.ShapeModule shape = this.fire.shape;
@@ -476,7 +476,7 @@ public class scene_manager : MonoBehaviour
 
 	public void check_cha_state()
 	{
-		if (scene_manager.game_mode == 2)
+		if (scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
 			int alive_count = 0;
 			for (int i = 0; i < this.cha_state_list.Count; i++)

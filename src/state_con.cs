@@ -47,7 +47,7 @@ public class state_con : MonoBehaviour
             slowtime -= Time.deltaTime;
         }
         // Only the own character respawns by itself; fire mode has no respawn.
-        if (is_dead && netobj && netobj.ismine && scene_manager.game_mode != 2 && Time.time - dead_time > scene_manager.reborn_time)
+        if (is_dead && netobj && netobj.ismine && scene_manager.game_mode != (int)GameMode.fire_mode && Time.time - dead_time > scene_manager.reborn_time)
         {
             state_get_reborn();
         }
