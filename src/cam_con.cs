@@ -82,7 +82,7 @@ public class cam_con : MonoBehaviour
         sr = (float)Screen.height / Screen.width;
         if (scene_manager.game_mode == (int)GameMode.fire_mode)
         {
-            // Bush and vision refresh runs on a timer instead of every frame. Game mode 2 uses a
+            // Bush and vision refresh runs on a timer instead of every frame. Fire mode uses a
             // slower 0.12 s interval.
             InvokeRepeating("refresh_bush", 0.2f, 0.12f);
         }else
@@ -150,7 +150,7 @@ public class cam_con : MonoBehaviour
             }
             else
             {
-                // The respawn mask is never shown in game mode 2 or after the battle ends. In
+                // The respawn mask is never shown in fire mode or after the battle ends. In
                 // those cases it is hidden if it is up.
                 if (scene_manager.game_mode != (int)GameMode.fire_mode && !scene_manager.battle_end)
                 {

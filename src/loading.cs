@@ -10,7 +10,7 @@ public class loading : MonoBehaviour {
 	void Start () {
 		if(scenename == "battle"){
 			string battle_scene_name = string.Empty;
-			// Game mode numbers pick the scene family; the scene id is appended except in mode 2,
+			// The game mode picks the scene family; the scene id is appended except in fire mode,
 			// which always loads one scene.
 			if(scene_manager.game_mode == (int)GameMode.gem_mode){
 				battle_scene_name = "bf_gem_" + scene_manager.scene_id.ToString();

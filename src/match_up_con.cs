@@ -31,7 +31,7 @@ public class match_up_con : MonoBehaviour
 		
 		battle_check.inbattle = true;
 		
-		// Mode 2 fills rooms of 10, and every other mode rooms of 6. This must stay in step with
+		// Fire mode fills rooms of 10, and every other mode rooms of 6. This must stay in step with
 		// on_match_up_info.
 		if(scene_manager.game_mode == (int)GameMode.fire_mode)
 		{

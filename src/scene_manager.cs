@@ -93,7 +93,7 @@ public class scene_manager : MonoBehaviour
 		scene_manager.cam_reversed = false;
 		scene_manager.battle_end = false;
 		int pos_id = 0;
-		// In mode 2 the spawn start is room_id wrapped into born_pos, e.g. room_id 13 with 5
+		// In fire mode the spawn start is room_id wrapped into born_pos, e.g. room_id 13 with 5
 		// spawns starts at 3; an empty born_pos would loop forever.
 		if (scene_manager.game_mode == (int)GameMode.fire_mode)
 		{
